@@ -1,0 +1,46 @@
+using System;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Navigation;
+using Microsoft.UI.Xaml.Media;
+using Windows.UI;
+using DiskCatalog.Services;
+using DiskCatalog.Views;
+
+namespace DiskCatalog;
+
+
+public partial class App : Application
+{
+    private MainWindow? _window;
+
+    // Privatna statična poljana polja za čuvanje globalne instance kontejnera zavisnosti.
+    private static IServiceProvider? _serviceProvider;
+
+    // Konfiguriše engine dependency injection-a i mapira sve singleton servise aplikacije prilikom inicijalizacije.
+    public App()
+    {
+        InitializeComponent();
+
+        var services = new ServiceCollection();
+        services.AddSingleton<LocalizationService>();
+        services.AddSingleton<DatabaseService>();
+        services.AddSingleton<HashService>();
+        services.AddSingleton<ScanService>();
+        services.AddSingleton<LicenseService>();
+        services.AddSingleton<SettingsService>();
+        services.AddSingleton<DiskCatalog.Services.FileMetadataService>();
+        services.AddSingleton<DiskCatalog.Services.VideoProcessingService>();
+        services.AddSingleton<DiskCatalog.Services.ThumbnailDatabaseService>();
+
+        _serviceProvider = services.BuildServiceProvider();
+    }
+
+    // Izvlači i vraća registrovani objekat određenog servisa kroz statičnu metodu generičkog tipa.
+    public static T GetService<T>() where T : class
+    {
+        return _serviceProvider!.GetRequiredService<T>();
+    }
+}

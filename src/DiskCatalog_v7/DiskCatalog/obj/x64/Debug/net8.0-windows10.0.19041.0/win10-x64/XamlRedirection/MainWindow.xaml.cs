@@ -1,0 +1,444 @@
+namespace DiskCatalog.Views {
+    using global::System;
+    using global::System.Threading.Tasks;
+    using global::Microsoft.UI.Xaml;
+    using global::Microsoft.UI.Xaml.Controls;
+    using global::DiskCatalog.Services;
+    
+    
+    public sealed partial class MainWindow : global::Microsoft.UI.Xaml.Window
+    {
+        private async global::System.Threading.Tasks.Task RunAudioCdScanAsync(string path, string name, string category, string notes, string color, bool generateAudioPreviews)
+        {
+            global::DiskCatalog.Services.DiskScannerService scanner = default;
+
+            // Show progress panel
+            ScanProgressPanel.Visibility = Visibility.Visible;
+            ScanProgressText.Text = _loc["AudioCD_ScanningTracks"];
+            BtnCancelScan.IsEnabled = true;
+
+            // Create scanner
+            _currentScanner = App.GetService<DiskScannerService>();
+            scanner = _currentScanner;
+
+            // Subscribe to progress
+            scanner.ProgressChanged += (progress) =>
+            {
+                DispatcherQueue.TryEnqueue(() =>
+                {
+                    if (progress.IsGeneratingAudioPreviews)
+                    {
+                        ScanProgressText.Text = _loc["AudioCD_GeneratingPreviews"];
+                        ThumbnailProgressBar.Visibility = Visibility.Visible;
+                        ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                        var percent = progress.TotalAudioToProcess > 0
+                            ? (double)progress.AudioPreviewsGenerated / progress.TotalAudioToProcess * 100
+                            : 0;
+                        ThumbnailProgressBar.Value = percent;
+                        ThumbnailProgressText.Text = $"{progress.AudioPreviewsGenerated}/{progress.TotalAudioToProcess}";
+                    }
+                    else
+                    {
+                        ScanProgressText.Text = $"{_loc["AudioCD_ScanningTracks"]} ({progress.FilesScanned})";
+                        ThumbnailProgressBar.Visibility = Visibility.Collapsed;
+                        ThumbnailProgressText.Visibility = Visibility.Collapsed;
+                    }
+                });
+            };
+
+            try
+            {
+                // Run scan
+                var result = await scanner.ScanAudioCdAsync(path, name, category, notes, color, generateAudioPreviews);
+
+                // Handle result
+                if (result.Success)
+                {
+                    // Refresh disk list
+                    await LoadDisksAsync();
+
+                    // Show success
+                    var successText = string.Format(_loc["AudioCD_TrackCount"], result.TotalFiles);
+                    if (result.AudioPreviewsGenerated > 0)
+                    {
+                        successText += $"\nAudio: {result.AudioPreviewsGenerated}";
+                    }
+
+                    var successDialog = new ContentDialog
+                    {
+                        Title = _loc["AppTitle"],
+                        Content = successText,
+                        CloseButtonText = _loc["Btn_OK"],
+                        XamlRoot = this.Content.XamlRoot
+                    };
+
+                    await successDialog.ShowAsync();
+                }
+                else if (result.WasCancelled)
+                {
+                    await LoadDisksAsync();
+
+                    var cancelDialog = new ContentDialog
+                    {
+                        Title = _loc["AppTitle"],
+                        Content = _loc["Msg_ScanCancelled"],
+                        CloseButtonText = _loc["Btn_OK"],
+                        XamlRoot = this.Content.XamlRoot
+                    };
+                    await cancelDialog.ShowAsync();
+                }
+                else
+                {
+                    var errorDialog = new ContentDialog
+                    {
+                        Title = _loc["AppTitle"],
+                        Content = _loc.Get("Msg_ScanError", result.ErrorMessage ?? "Unknown error"),
+                        CloseButtonText = _loc["Btn_OK"],
+                        XamlRoot = this.Content.XamlRoot
+                    };
+                    await errorDialog.ShowAsync();
+                }
+            }
+            finally
+            {
+                // Hide progress
+                ScanProgressPanel.Visibility = Visibility.Collapsed;
+                ThumbnailProgressBar.Visibility = Visibility.Collapsed;
+                ThumbnailProgressText.Visibility = Visibility.Collapsed;
+                _currentScanner = null;
+            }
+        }
+        
+        private async global::System.Threading.Tasks.Task RunDiskScanAsync(string path, string name, string category, string notes, string color, bool generateThumbnails, bool generateAudioPreviews, bool generateVideoThumbnails, global::DiskCatalog.Models.MediaType mediaType, global::DiskCatalog.Models.ThumbnailQuality thumbnailQuality)
+        {
+            global::DiskCatalog.Services.DiskScannerService scanner = default;
+
+            // Show progress panel
+            ScanProgressPanel.Visibility = Visibility.Visible;
+            ScanProgressText.Text = _loc["Dialog_AddDisk_Scanning"];
+            BtnCancelScan.IsEnabled = true;
+
+            // Create scanner
+            _currentScanner = App.GetService<DiskScannerService>();
+            scanner = _currentScanner;
+
+            // Subscribe to progress
+            scanner.ProgressChanged += (progress) =>
+            {
+                DispatcherQueue.TryEnqueue(() =>
+                {
+                    if (progress.IsGeneratingThumbnails)
+                    {
+                        ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]} | Miniatury";
+                        ThumbnailProgressBar.Visibility = Visibility.Visible;
+                        ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                        var percent = progress.TotalImagesToProcess > 0
+                            ? (double)progress.ThumbnailsGenerated / progress.TotalImagesToProcess * 100
+                            : 0;
+                        ThumbnailProgressBar.Value = percent;
+                        ThumbnailProgressText.Text = $"{progress.ThumbnailsGenerated}/{progress.TotalImagesToProcess}";
+                    }
+                    else if (progress.IsGeneratingAudioPreviews)
+                    {
+                        ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]} | Audio";
+                        ThumbnailProgressBar.Visibility = Visibility.Visible;
+                        ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                        var percent = progress.TotalAudioToProcess > 0
+                            ? (double)progress.AudioPreviewsGenerated / progress.TotalAudioToProcess * 100
+                            : 0;
+                        ThumbnailProgressBar.Value = percent;
+                        ThumbnailProgressText.Text = $"{progress.AudioPreviewsGenerated}/{progress.TotalAudioToProcess}";
+                    }
+                    else if (progress.IsGeneratingVideoThumbnails)
+                    {
+                        ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]} | Wideo";
+                        ThumbnailProgressBar.Visibility = Visibility.Visible;
+                        ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                        var percent = progress.TotalVideosToProcess > 0
+                            ? (double)progress.VideoThumbnailsGenerated / progress.TotalVideosToProcess * 100
+                            : 0;
+                        ThumbnailProgressBar.Value = percent;
+                        ThumbnailProgressText.Text = $"{progress.VideoThumbnailsGenerated}/{progress.TotalVideosToProcess}";
+                    }
+                    else
+                    {
+                        ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]}";
+                        ThumbnailProgressBar.Visibility = Visibility.Collapsed;
+                        ThumbnailProgressText.Visibility = Visibility.Collapsed;
+                    }
+                });
+            };
+
+            try
+            {
+                // Run scan
+                var result = await scanner.ScanAsync(path, name, category, notes, color, generateThumbnails, generateAudioPreviews, generateVideoThumbnails, mediaType, thumbnailQuality);
+
+                // Handle result
+                if (result.Success)
+                {
+                    // Refresh disk list
+                    await LoadDisksAsync();
+
+                    // Show success
+                    var successText = _loc.Get("Msg_ScanComplete", result.TotalFiles, result.TotalFolders);
+                    if (result.ThumbnailsGenerated > 0 || result.AudioPreviewsGenerated > 0 || result.VideoThumbnailsGenerated > 0)
+                    {
+                        successText += "\n";
+                        if (result.ThumbnailsGenerated > 0)
+                        {
+                            successText += $"Miniatury: {result.ThumbnailsGenerated}  ";
+                        }
+                        if (result.AudioPreviewsGenerated > 0)
+                        {
+                            successText += $"Audio: {result.AudioPreviewsGenerated}  ";
+                        }
+                        if (result.VideoThumbnailsGenerated > 0)
+                        {
+                            successText += $"Wideo: {result.VideoThumbnailsGenerated}";
+                        }
+                    }
+
+                    var successDialog = new ContentDialog
+                    {
+                        Title = _loc["AppTitle"],
+                        Content = successText,
+                        CloseButtonText = _loc["Btn_OK"],
+                        XamlRoot = this.Content.XamlRoot
+                    };
+
+                    await successDialog.ShowAsync();
+                }
+                else if (result.WasCancelled)
+                {
+                    // Still refresh to show partial data
+                    await LoadDisksAsync();
+
+                    var cancelDialog = new ContentDialog
+                    {
+                        Title = _loc["AppTitle"],
+                        Content = _loc["Msg_ScanCancelled"],
+                        CloseButtonText = _loc["Btn_OK"],
+                        XamlRoot = this.Content.XamlRoot
+                    };
+                    await cancelDialog.ShowAsync();
+                }
+                else
+                {
+                    var errorDialog = new ContentDialog
+                    {
+                        Title = _loc["AppTitle"],
+                        Content = _loc.Get("Msg_ScanError", result.ErrorMessage ?? "Unknown error"),
+                        CloseButtonText = _loc["Btn_OK"],
+                        XamlRoot = this.Content.XamlRoot
+                    };
+                    await errorDialog.ShowAsync();
+                }
+            }
+            finally
+            {
+                // Hide progress
+                ScanProgressPanel.Visibility = Visibility.Collapsed;
+                ThumbnailProgressBar.Visibility = Visibility.Collapsed;
+                ThumbnailProgressText.Visibility = Visibility.Collapsed;
+                _currentScanner = null;
+            }
+        }
+        
+        private async global::System.Threading.Tasks.Task EditDiskAsync(global::DiskCatalog.Models.Disk disk)
+        {
+            // Create scrollable content panel
+            var contentPanel = new StackPanel { Spacing = 0 };
+            var dialog = new ContentDialog
+            {
+                Title = _loc["Dialog_EditDisk_Title"],
+                PrimaryButtonText = _loc["Dialog_EditDisk_Save"],
+                SecondaryButtonText = _loc["Dialog_EditDisk_GenerateThumbnails"],
+                CloseButtonText = _loc["Dialog_EditDisk_Cancel"],
+                XamlRoot = this.Content.XamlRoot,
+                Content = new ScrollViewer
+                {
+                    MaxHeight = 580,
+                    VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+                    Padding = new Thickness(0, 0, 16, 0),
+                    Content = contentPanel
+                }
+            };
+
+            // Create and add dialog
+            var editDialog = new EditDiskDialog(_dbContext, disk);
+            contentPanel.Children.Add(editDialog);
+
+            // Handle button clicks manually
+            dialog.Closing += async (s, e) =>
+            {
+                var deferral = e.GetDeferral();
+                try
+                {
+                    if (e.Result == ContentDialogResult.Primary)
+                    {
+                        // Save button - validate and save
+                        if (editDialog.Validate())
+                        {
+                            var success = await editDialog.SaveAsync();
+                            if (success)
+                            {
+                                // Reload disk and refresh UI while dialog is still open
+                                var updatedDisk = await _diskRepository!.GetByIdAsync(disk.Id);
+                                if (updatedDisk != null)
+                                {
+                                    await _diskRepository.EnrichDiskStatsAsync(updatedDisk);
+                                    UpdateDiskInList(updatedDisk);
+
+                                    // If selected disk, update details panel
+                                    if (_selectedDisk?.Id == updatedDisk.Id && _viewModel != null)
+                                    {
+                                        UpdateDiskDetails(updatedDisk);
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                // Prevent dialog from closing on error
+                                e.Cancel = true;
+
+                                var errorMsg = editDialog.GetLastError();
+                                var errorDialog = new ContentDialog
+                                {
+                                    Title = _loc["Dialog_EditDisk_Error_Title"],
+                                    Content = string.Format(_loc["Dialog_EditDisk_Error_SaveFailed"], errorMsg),
+                                    CloseButtonText = _loc["Btn_OK"],
+                                    XamlRoot = this.Content.XamlRoot
+                                };
+                                await errorDialog.ShowAsync();
+                            }
+                        }
+                        else
+                        {
+                            // Prevent dialog from closing on validation error
+                            e.Cancel = true;
+                        }
+                    }
+                    else if (e.Result == ContentDialogResult.Secondary)
+                    {
+                        // Generate Thumbnails button
+                        e.Cancel = true; // Keep dialog open
+
+                        // Update disk properties from dialog
+                        disk.Name = editDialog.DiskName;
+                        disk.Category = editDialog.Category;
+                        disk.Notes = editDialog.Notes;
+                        disk.Rating = editDialog.Rating;
+                        disk.Color = editDialog.Color;
+                        disk.GenerateThumbnails = editDialog.GenerateThumbnails;
+                        disk.GenerateAudioPreviews = editDialog.GenerateAudioPreviews;
+                        disk.GenerateVideoThumbnails = editDialog.GenerateVideoThumbnails;
+
+                        // Show progress panel
+                        ScanProgressPanel.Visibility = Visibility.Visible;
+                        ScanProgressText.Text = _loc["Toast_ThumbnailGenerationStarted"];
+                        BtnCancelScan.IsEnabled = true;
+
+                        var scanner = App.GetService<Services.DiskScannerService>();
+
+                        // Subscribe to progress
+                        scanner.ProgressChanged += (progress) =>
+                        {
+                            DispatcherQueue.TryEnqueue(() =>
+                            {
+                                if (progress.IsGeneratingThumbnails)
+                                {
+                                    ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]} | Miniatury";
+                                    ThumbnailProgressBar.Visibility = Visibility.Visible;
+                                    ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                                    var percent = progress.TotalImagesToProcess > 0
+                                        ? (double)progress.ThumbnailsGenerated / progress.TotalImagesToProcess * 100
+                                        : 0;
+                                    ThumbnailProgressBar.Value = percent;
+                                    ThumbnailProgressText.Text = $"{progress.ThumbnailsGenerated}/{progress.TotalImagesToProcess}";
+                                }
+                                else if (progress.IsGeneratingAudioPreviews)
+                                {
+                                    ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]} | Audio";
+                                    ThumbnailProgressBar.Visibility = Visibility.Visible;
+                                    ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                                    var percent = progress.TotalAudioToProcess > 0
+                                        ? (double)progress.AudioPreviewsGenerated / progress.TotalAudioToProcess * 100
+                                        : 0;
+                                    ThumbnailProgressBar.Value = percent;
+                                    ThumbnailProgressText.Text = $"{progress.AudioPreviewsGenerated}/{progress.TotalAudioToProcess}";
+                                }
+                                else if (progress.IsGeneratingVideoThumbnails)
+                                {
+                                    ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]} | Wideo";
+                                    ThumbnailProgressBar.Visibility = Visibility.Visible;
+                                    ThumbnailProgressText.Visibility = Visibility.Visible;
+
+                                    var percent = progress.TotalVideosToProcess > 0
+                                        ? (double)progress.VideoThumbnailsGenerated / progress.TotalVideosToProcess * 100
+                                        : 0;
+                                    ThumbnailProgressBar.Value = percent;
+                                    ThumbnailProgressText.Text = $"{progress.VideoThumbnailsGenerated}/{progress.TotalVideosToProcess}";
+                                }
+                                else
+                                {
+                                    ScanProgressText.Text = $"{progress.FilesScanned:N0} {_loc["Status_Files"]}";
+                                    ThumbnailProgressBar.Visibility = Visibility.Collapsed;
+                                    ThumbnailProgressText.Visibility = Visibility.Collapsed;
+                                }
+                            });
+                        };
+
+                        // Generate media based on selected options
+                        _ = Task.Run(async () =>
+                        {
+                            try
+                            {
+                                if (editDialog.GenerateThumbnails)
+                                {
+                                    await scanner.GenerateThumbnailsAsync(disk.FolderPath, disk.Id);
+                                }
+                                if (editDialog.GenerateAudioPreviews)
+                                {
+                                    await scanner.GenerateAudioPreviewsAsync(disk.FolderPath, disk.Id);
+                                }
+                                if (editDialog.GenerateVideoThumbnails)
+                                {
+                                    await scanner.GenerateVideoThumbnailsAsync(disk.FolderPath, disk.Id);
+                                }
+                            }
+                            finally
+                            {
+                                // Hide progress panel
+                                DispatcherQueue.TryEnqueue(async () =>
+                                {
+                                    ScanProgressPanel.Visibility = Visibility.Collapsed;
+                                    ThumbnailProgressBar.Visibility = Visibility.Collapsed;
+                                    ThumbnailProgressText.Visibility = Visibility.Collapsed;
+
+                                    // Refresh disk list
+                                    if (_diskRepository != null)
+                                    {
+                                        await LoadDisksAsync();
+                                    }
+                                });
+                            }
+                        });
+                    }
+                }
+                finally
+                {
+                    deferral.Complete();
+                }
+            };
+
+            await dialog.ShowAsync();
+        }
+    }
+}

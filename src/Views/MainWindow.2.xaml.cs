@@ -1,0 +1,671 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.UI;
+using Microsoft.UI.Windowing;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Windows.System;
+using Windows.UI;
+using DiskCatalog.Models;
+using DiskCatalog.Services;
+
+namespace DiskCatalog.Views;
+
+public sealed partial class MainWindow : Window
+{
+    private readonly List<BreadcrumbItem> _breadcrumbPath = new List<BreadcrumbItem>();
+    private string _currentSortColumn = "FileName";
+    private bool _sortAscending = true;
+    private List<Disk> _allDisks = new List<Disk>();
+    private string _currentMediaTypeFilter = "All";
+    private List<SearchResult> _searchResults = new List<SearchResult>();
+    private string _searchSortColumn = "";
+    private bool _searchSortAscending = true;
+    private int _searchCurrentPage = 1;
+    private int _searchTotalPages = 1;
+    private readonly Dictionary<TreeViewNode, FileEntry> _treeNodeData = new Dictionary<TreeViewNode, FileEntry>();
+    private string _currentViewMode = "List";
+
+    // ====================================================================
+    // EVENT HANDLERS
+    // ====================================================================
+
+    // Inicijalizuje instance servisa, registruje handlere za zatvaranje prozora (AppWindow.Closing), uključuje osluškivanje
+    // promene jezika i vrši startno učitavanje diskova kao i sinhronizaciju traka naslova i ažuriranje drop-down izbornika jezika.
+    public MainWindow()
+    {
+        InitializeComponent();
+
+        // AppWindow initialization
+        var hWnd = WinRT.Interop.WindowNative.GetWindowHandle(this);
+        var windowId = Win32Interop.GetWindowIdFromWindow(hWnd);
+        _appWindow = AppWindow.GetFromWindowId(windowId);
+
+        _appWindow.Resize(new Windows.Graphics.SizeInt32(1300, 800));
+        _appWindow.Closing += OnWindowClosing;
+
+        _loc = App.GetService<LocalizationService>();
+        _settings = App.GetService<SettingsService>();
+        _db = App.GetService<DatabaseService>();
+
+        _loc.LanguageChanged += UpdateLocalizedStrings;
+
+        Title = _loc["AppTitle"];
+
+        Activated += OnWindowActivated;
+
+        _ = LoadDisksAsync();
+        UpdateLocalizedStrings();
+        PopulateLanguageMenu();
+        UpdateBreadcrumb();
+    }
+
+    // Dok je prozor aktiviran (po startu ili promeni fokusa), ukoliko je to po prvi put i prikazan je folder glazbe,
+    // briše stare privremene JPEG sličice audio fajlova iz AppData/Temp/DiskCatalog_Cache direktora u pozadini.
+    private async void OnWindowActivated(object sender, WindowActivatedEventArgs args)
+    {
+        if (args.WindowActivationState == WindowActivationState.Deactivated) return;
+
+        if (_prefsLoaded) return;
+
+        // Pri startu sav sadržaj ima istu mogućnost unosa:
+        // samo jedan proveri da li je licenca istekla, ili je u "VerificationFailed" stanju (nedostupan internet).
+        // Ako jeste - offline korisnik mora da se poveže da bi dobio update listinga/foldera.
+        bool licenseValid = await CheckLicenseAsync();
+        if (!licenseValid)
+        {
+            return;
+        }
+
+        _prefsLoaded = true;
+
+        // U pozadini briši stale temp fajlove sa uglova ekrana pri nastartu biblioteke
+        _ = PreviewHelper.CleanupTempFilesAsync();
+
+        if (_thumbnailDb == null)
+        {
+            try
+            {
+                var localFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
+                _thumbnailDb = await ThumbnailDatabaseService.OpenOrCreateAsync(localFolder);
+                _catalogProcessingService = new CatalogProcessingService(_db, _metadataJobService, _videoJobService, _thumbnailDb);
+            }
+            catch (Exception tdbEx)
+            {
+                System.Diagnostics.Debug.WriteLine($"ThumbnailDB failed to open: {tdbEx.Message}");
+            }
+        }
+        _metadataJobService.StartWorker();
+        _videoJobService.StartWorker();
+        await LoadFolderTreeAsync();
+        await LoadFilesAsync();
+        UpdateBreadcrumb();
+    }
+
+    // Vrši disk license verifikaciju na aktivaciji eksplicitne glavnog shell-a aplikacije:
+    // pokreće LicenseCheckDialog i prati kako se stanje u njemu promenilo da bi prikazao greške slučajeva.
+    private async System.Threading.Tasks.Task<bool> CheckLicenseAsync()
+    {
+        try
+        {
+            var dialog = new LicenseCheckDialog
+            {
+                XamlRoot = Content.XamlRoot,
+                RequestedTheme = ElementTheme.Light
+            };
+            
+            await ShowSplashScreenAsync();
+            await dialog.ShowAsync();
+            
+            // Hide the splash screen now regardless of the license result, before showing the MessageDialog
+            if (!_isSplashScreenDismissed)
+            {
+                _isSplashScreenDismissed = true;
+                EncodingSplashScreen.Visibility = Visibility.Collapsed;
+            }
+            
+            switch (dialog.Result)
+            {
+                case LicenseCheckResult.LicenseExpired:
+                    var expiredDialog = new ContentDialog
+                    {
+                        XamlRoot = Content.XamlRoot,
+                        Title = _loc["Error"],
+                        Content = _loc["LicenseExpired"],
+                        PrimaryButtonText = _loc["OK"],
+                        DefaultButton = ContentDialogButton.Primary,
+                        RequestedTheme = ElementTheme.Light
+                    };
+                    await expiredDialog.ShowAsync();
+                    Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().UnregisterKey();
+                    Application.Current.Exit();
+                    return false;
+                    
+                case LicenseCheckResult.VerificationFailed:
+                    var failedDialog = new ContentDialog
+                    {
+                        XamlRoot = Content.XamlRoot,
+                        Title = _loc["Error"],
+                        Content = _loc["VerificationFailed"],
+                        PrimaryButtonText = _loc["OK"],
+                        DefaultButton = ContentDialogButton.Primary
+                    };
+                    await failedDialog.ShowAsync();
+                    Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().UnregisterKey();
+                    Application.Current.Exit();
+                    return false;
+                    
+                case LicenseCheckResult.Valid:
+                    return true;
+            }
+            return true;
+        }
+        catch (InvalidOperationException)
+        {
+            // The application window clients likely lack a live XamlRoot (e.g. minimized, hidden, or unmapped).
+            // Terminate the launch cleanly.
+            Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().UnregisterKey();
+            Application.Current.Exit();
+            return false;
+        }
+    }
+
+    // Prikazuje splash screen za biometrijsko šifrovanje sa progress ringom
+    private async Task ShowSplashScreenAsync()
+    {
+        System.Diagnostics.Debug.WriteLine("ShowSplashScreenAsync started");
+        System.Diagnostics.Debug.WriteLine($"_encryptionService is null: {_encryptionService is null}");
+        System.Diagnostics.Debug.WriteLine($"EncodingSplashScreen is null: {EncodingSplashScreen is null}");
+
+        // Record when we start showing the splash screen
+        _splashScreenStartTime = DateTime.Now;
+        _isSplashScreenDismissed = false;
+
+        // Clean up any existing event handler from a previous call
+        if (_encryptionService != null && _currentEntropyHandler != null)
+        {
+            _encryptionService.PropertyChanged -= _currentEntropyHandler;
+            System.Diagnostics.Debug.WriteLine("Removed previous event handler");
+        }
+
+        // Create a new event handler that tracks time
+        _currentEntropyHandler = async (s, e) =>
+        {
+            System.Diagnostics.Debug.WriteLine($"Property changed event fired: PropertyName='{e.PropertyName}'");
+
+            // Handle specific property changes
+            if (e.PropertyName == "EncryptionProgress")
+            {
+                System.Diagnostics.Debug.WriteLine($"EncryptionProgress: {_encryptionService?.EncryptionProgress}");
+                UpdateSplashScreenProgress(_encryptionService!.EncryptionProgress);
+
+                // When progress reaches 100%, check if we need to ensure splash screen is visible for minimum time
+                if (_encryptionService!.EncryptionProgress == 100 && !_isSplashScreenDismissed)
+                {
+                    // Calculate elapsed time and ensure minimum display time
+                    var elapsed = DateTime.Now - _splashScreenStartTime;
+                    const int minDisplayMs = 1500;
+
+                    if (elapsed.TotalMilliseconds < minDisplayMs)
+                    {
+                        // Wait for remaining time
+                        var remainingMs = minDisplayMs - (int)elapsed.TotalMilliseconds;
+                        System.Diagnostics.Debug.WriteLine($"Waiting {remainingMs}ms for minimum display time");
+                        await System.Threading.Tasks.Task.Delay(remainingMs);
+                    }
+
+                    // Now safe to hide the splash screen
+                    _isSplashScreenDismissed = true;
+                    EncodingSplashScreen.Visibility = Visibility.Collapsed;
+                    System.Diagnostics.Debug.WriteLine("After delay: Splash screen hidden (Visibility=Collapsed)");
+                }
+            }
+            else if (e.PropertyName == "EncryptionComplete")
+            {
+                System.Diagnostics.Debug.WriteLine($"EncryptionComplete property changed to: {(bool)_encryptionService!.EncryptionComplete}");
+                // When encryption completes (either success or error), hide splash immediately
+                if ((bool)_encryptionService!.EncryptionComplete && !_isSplashScreenDismissed)
+                {
+                    _isSplashScreenDismissed = true;
+                    System.Diagnostics.Debug.WriteLine("Encryption completed - hiding splash screen immediately");
+                    EncodingSplashScreen.Visibility = Visibility.Collapsed;
+                }
+            }
+        };
+        _encryptionService!.PropertyChanged += _currentEntropyHandler;
+
+        // Set splash screen to visible
+        EncodingSplashScreen.Visibility = Visibility.Visible;
+        System.Diagnostics.Debug.WriteLine($"EncodingSplashScreen set to Visibility=Visible");
+
+        // Check if encryption might already be complete by this point
+        if (_encryptionService!.EncryptionProgress == 100 && (bool)_encryptionService!.EncryptionComplete && !_isSplashScreenDismissed)
+        {
+            System.Diagnostics.Debug.WriteLine("Encryption already complete - splash screen showing but will handle delay in event handler");
+        }
+
+        // Safety timeout: if encryption hasn't completed after 10 seconds, hide splash AFTER minimum time
+        _ = System.Threading.Tasks.Task.Delay(10000).ContinueWith(_ =>
+        {
+            if (!_isSplashScreenDismissed)
+            {
+                var elapsed = DateTime.Now - _splashScreenStartTime;
+                const int minDisplayMs = 1500;
+
+                if (elapsed.TotalMilliseconds < minDisplayMs)
+                {
+                    // Wait for remaining time
+                    var remainingMs = minDisplayMs - (int)elapsed.TotalMilliseconds;
+                    System.Threading.Tasks.Task.Delay(remainingMs);
+                }
+
+                _isSplashScreenDismissed = true;
+                DispatcherQueue.TryEnqueue(() =>
+                {
+                    EncodingSplashScreen.Visibility = Visibility.Collapsed;
+                    System.Diagnostics.Debug.WriteLine("Safety timeout: Splash screen hidden after minimum display time");
+                });
+            }
+        });
+    }
+
+    private async System.Threading.Tasks.Task LoadDisksAsync()
+    {
+        _allDisks = await _db.GetAllDisksAsync();
+        ApplyMediaTypeFilter();
+    }
+
+    private void ApplyMediaTypeFilter()
+    {
+        List<Disk> filteredDisks;
+
+        if (_currentMediaTypeFilter == "All")
+        {
+            filteredDisks = _allDisks;
+        }
+        else
+        {
+            if (Enum.TryParse<MediaType>(_currentMediaTypeFilter, out var mediaType))
+            {
+                filteredDisks = _allDisks.Where(d => d.MediaType == mediaType).ToList();
+            }
+            else
+            {
+                filteredDisks = _allDisks;
+            }
+        }
+        DiskListView.ItemsSource = filteredDisks;
+
+        bool isEmpty = _allDisks.Count == 0;
+
+        EmptyDiskStatePanel.Visibility = isEmpty ? Visibility.Visible : Visibility.Collapsed;
+        MediaTypeFilterPanel.Visibility = isEmpty ? Visibility.Collapsed : Visibility.Visible;
+
+        UpdateStatusBar(filteredDisks);
+    }
+
+    private void OnMediaTypeFilterClick(object sender, RoutedEventArgs e)
+    {
+        if (sender is Button btn && btn.Tag is string filter)
+        {
+            _currentMediaTypeFilter = filter;
+            ApplyMediaTypeFilter();
+            UpdateMediaTypeFilterButtonStyles();
+        }
+    }
+
+    private void UpdateMediaTypeFilterButtonStyles()
+    {
+        var allFilterButtons = new[] { FilterAll, FilterInternalHDD, FilterExternalHDD, FilterSSD, FilterUSBPendrive,
+                                       FilterSDCard, FilterCDDisc, FilterDVDDisc, FilterBluRayDisc, FilterSmartphone,
+                                       FilterNetworkDrive, FilterMemoryModule, FilterOther };
+
+        foreach (var btn in allFilterButtons)
+        {
+            bool isSelected = btn.Tag is string tag && tag == _currentMediaTypeFilter;
+            btn.BorderThickness = new Thickness(isSelected ? 2 : 0);
+            btn.BorderBrush = isSelected ? new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 120, 212)) : null;
+            btn.Background = isSelected
+                ? new SolidColorBrush(Windows.UI.Color.FromArgb(255, 232, 244, 253))
+                : new SolidColorBrush(Microsoft.UI.Colors.Transparent);
+        }
+    }
+    private void ShowMediaTypeFilterPanel()
+    {
+        MediaTypeFilterPanel.Visibility = Visibility.Visible;
+        FilePreviewPanel.Visibility = Visibility.Collapsed;
+
+        // Stop audio playback when switching panels
+        StopAudio();
+    }
+
+    private void ShowFilePreviewPanel()
+    {
+        MediaTypeFilterPanel.Visibility = Visibility.Collapsed;
+        FilePreviewPanel.Visibility = Visibility.Visible;
+    }
+
+    // Prebrodnjava na panel sa spiskom diskova putem kliktanja na naslov liste u levom ribbon-u.
+    private void OnDiskHeaderClick(object sender, RoutedEventArgs e)
+    {
+        ShowMediaTypeFilterPanel();
+    }
+
+    private void OnViewDisksClick(object sender, RoutedEventArgs e)
+    {
+        if (!_isTreeViewMode) return;
+        
+        _isTreeViewMode = false;
+        UpdateLeftPanelViewMode();
+        ShowMediaTypeFilterPanel();
+    }
+
+    // Postavlja levi blok u prikaz stabla direktorijuma (TreeView mod) putem aktiviranja dugmeta za filtriranje pogleda.
+    private async void OnViewTreeClick(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            if (_isTreeViewMode) return;
+            
+            _isTreeViewMode = true;
+            UpdateLeftPanelViewMode();
+
+            await LoadFolderTreeAsync();
+        }
+        catch (Exception ex)
+        {
+        }
+    }
+
+    // Ažurira vizualne stilove lule na raspolaganju ribbon-a zajedno sa izjedinačavanjem inline TextBlock foreground boja očekivanih prvom modu.
+    private void UpdateLeftPanelViewMode()
+    {
+        try
+        {
+            if (_isTreeViewMode)
+            {
+                if (BtnViewDisks != null)
+                {
+                    BtnViewDisks.Background = new SolidColorBrush(Colors.Transparent);
+                    BtnViewDisks.BorderThickness = new Thickness(1);
+                    BtnViewDisks.BorderBrush = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 192, 192, 192));
+                    BtnViewDisks.Resources["ButtonBackground"] = new SolidColorBrush(Colors.Transparent);
+                    BtnViewDisks.Resources["ButtonBackgroundPointerOver"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 232, 232, 232));
+                    BtnViewDisks.Resources["ButtonBackgroundPressed"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 216, 216, 216));
+                    BtnViewDisks.Resources["ButtonBorderBrush"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 192, 192, 192));
+                    BtnViewDisks.Resources["ButtonBorderBrushPointerOver"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 160, 160, 160));
+                    BtnViewDisks.Resources["ButtonBorderBrushPressed"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 144, 144, 144));
+                }
+                
+                if (DiskListHeader != null)
+                {
+                    DiskListHeader.Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                }
+                
+                if (DisksIconGlyph != null)
+                {
+                    DisksIconGlyph.Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                }
+
+                if (BtnViewTree != null)
+                {
+                    BtnViewTree.Background = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 120, 212));
+                    BtnViewTree.BorderThickness = new Thickness(0);
+                    BtnViewTree.Resources["ButtonBackground"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 120, 212));
+                    BtnViewTree.Resources["ButtonBackgroundPointerOver"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 16, 132, 216));
+                    BtnViewTree.Resources["ButtonBackgroundPressed"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 108, 189));
+                    BtnViewTree.Resources["ButtonBorderBrush"] = new SolidColorBrush(Colors.Transparent);
+                    BtnViewTree.Resources["ButtonBorderBrushPointerOver"] = new SolidColorBrush(Colors.Transparent);
+                    BtnViewTree.Resources["ButtonBorderBrushPressed"] = new SolidColorBrush(Colors.Transparent);
+                }
+                
+                if (TreeViewHeader != null)
+                {
+                    TreeViewHeader.Foreground = new SolidColorBrush(Colors.White);
+                }
+                
+                if (TreeIconGlyph != null)
+                {
+                    TreeIconGlyph.Foreground = new SolidColorBrush(Colors.White);
+                }
+                
+                if (DiskListView != null)
+                {
+                    DiskListView.Visibility = Visibility.Collapsed;
+                }
+                
+                if (FolderTreePanel != null)
+                {
+                    FolderTreePanel.Visibility = Visibility.Visible;
+                }
+            }
+            else
+            {
+                if (BtnViewDisks != null)
+                {
+                    BtnViewDisks.Background = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 120, 212));
+                    BtnViewDisks.BorderThickness = new Thickness(0);
+                    BtnViewDisks.Resources["ButtonBackground"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 120, 212));
+                    BtnViewDisks.Resources["ButtonBackgroundPointerOver"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 16, 132, 216));
+                    BtnViewDisks.Resources["ButtonBackgroundPressed"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 108, 189));
+                    BtnViewDisks.Resources["ButtonBorderBrush"] = new SolidColorBrush(Colors.Transparent);
+                    BtnViewDisks.Resources["ButtonBorderBrushPointerOver"] = new SolidColorBrush(Colors.Transparent);
+                    BtnViewDisks.Resources["ButtonBorderBrushPressed"] = new SolidColorBrush(Colors.Transparent);
+                }
+                
+                if (DiskListHeader != null)
+                {
+                    DiskListHeader.Foreground = new SolidColorBrush(Colors.White);
+                }
+                
+                if (DisksIconGlyph != null)
+                {
+                    DisksIconGlyph.Foreground = new SolidColorBrush(Colors.White);
+                }
+
+                if (BtnViewTree != null)
+                {
+                    BtnViewTree.Background = new SolidColorBrush(Colors.Transparent);
+                    BtnViewTree.BorderThickness = new Thickness(1);
+                    BtnViewTree.BorderBrush = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 192, 192, 192));
+                    BtnViewTree.Resources["ButtonBackground"] = new SolidColorBrush(Colors.Transparent);
+                    BtnViewTree.Resources["ButtonBackgroundPointerOver"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 232, 232, 232));
+                    BtnViewTree.Resources["ButtonBackgroundPressed"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 216, 216, 216));
+                    BtnViewTree.Resources["ButtonBorderBrush"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 192, 192, 192));
+                    BtnViewTree.Resources["ButtonBorderBrushPointerOver"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 160, 160, 160));
+                    BtnViewTree.Resources["ButtonBorderBrushPressed"] = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 144, 144, 144));
+                }
+                
+                if (TreeViewHeader != null)
+                {
+                    TreeViewHeader.Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                }
+                
+                if (TreeIconGlyph != null)
+                {
+                    TreeIconGlyph.Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 0, 0, 0));
+                }
+                
+                if (DiskListView != null)
+                {
+                    DiskListView.Visibility = Visibility.Visible;
+                }
+                
+                if (FolderTreePanel != null)
+                {
+                    FolderTreePanel.Visibility = Visibility.Collapsed;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+        }
+    }
+
+    // Asinhrono puni `FolderTreeView` glavnim stablom (root disk) i reklasifikuje TreeEmptyState fallback panel prazniji slučaj disk imena listinga.
+    private async Task LoadFolderTreeAsync()
+    {
+        try
+        {
+            _treeNodeData.Clear();
+            
+            if (FolderTreeView != null)
+                FolderTreeView.RootNodes.Clear();
+            
+            if (_currentDisk == null)
+            {
+                if (TreeEmptyState != null)
+                    TreeEmptyState.Visibility = Visibility.Visible;
+                if (FolderTreeView != null)
+                    FolderTreeView.Visibility = Visibility.Collapsed;
+                return;
+            }
+            
+            if (TreeEmptyState != null)
+                TreeEmptyState.Visibility = Visibility.Collapsed;
+            if (FolderTreeView != null)
+                FolderTreeView.Visibility = Visibility.Visible;
+
+            var disk = _currentDisk;
+            var subfolderCount = await _db.GetSubfolderCountAsync(disk.Id, null);
+
+            var diskEntry = new FileEntry
+            {
+                Id = 0,
+                DiskId = disk.Id,
+                FileName = $"[{disk.Name}]",
+                IsFolder = true,
+                FileCount = subfolderCount,
+                TotalSize = disk.TotalSize,
+                DiskName = disk.Name
+            };
+
+            var diskDisplayText = subfolderCount > 0 ? $"[{disk.Name}] ({subfolderCount})" : $"[{disk.Name}]";
+            var diskNodeData = new TreeNodeData
+            {
+                Entry = diskEntry,
+                DisplayText = diskDisplayText,
+                IconPath = disk.MediaTypeIconPath
+            };
+
+            var diskNode = new TreeViewNode
+            {
+                Content = diskNodeData,
+                HasUnrealizedChildren = subfolderCount > 0,
+                IsExpanded = true
+            };
+
+            _treeNodeData[diskNode] = diskEntry;
+            FolderTreeView?.RootNodes.Add(diskNode);
+
+            if (subfolderCount > 0)
+            {
+                diskNode.HasUnrealizedChildren = false;
+                var topFolders = await _db.GetFoldersAsync(disk.Id, null);
+                foreach (var folder in topFolders)
+                {
+                    var folderNode = await CreateTreeNodeAsync(folder);
+                    diskNode.Children.Add(folderNode);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            if (TreeEmptyState != null)
+                TreeEmptyState.Visibility = Visibility.Visible;
+            if (FolderTreeView != null)
+                FolderTreeView.Visibility = Visibility.Collapsed;
+        }
+    }
+
+    // Rekurzivno asncihrona kreacija pojedinačnog TreeViewNode-a za dati folder uključujući formatiranje texta ispisa i refresh brojačke logike podfoldera redom iznad ispisa.
+    private async Task<TreeViewNode> CreateTreeNodeAsync(FileEntry folder)
+    {
+        var subfolderCount = await _db.GetSubfolderCountAsync(folder.DiskId, folder.Id);
+        var displayText = subfolderCount > 0 ? $"{folder.FileName} ({subfolderCount})" : folder.FileName;
+        
+        var nodeData = new TreeNodeData
+        {
+            Entry = folder,
+            DisplayText = displayText,
+            IconPath = "ms-appx:///Assets/folder.png"
+        };
+
+        var node = new TreeViewNode
+        {
+            Content = nodeData,
+            HasUnrealizedChildren = subfolderCount > 0
+        };
+
+        _treeNodeData[node] = folder;
+        return node;
+    }
+
+    private async void OnFolderTreeExpanding(TreeView sender, TreeViewExpandingEventArgs args)
+    {
+        try
+        {
+            if (args.Node.HasUnrealizedChildren)
+            {
+                args.Node.HasUnrealizedChildren = false;
+                
+                if (_treeNodeData.TryGetValue(args.Node, out var folder))
+                {
+                    var parentId = folder.Id == 0 ? (long?)null : folder.Id;
+                    var subfolders = await _db.GetFoldersAsync(folder.DiskId, parentId);
+                    foreach (var sub in subfolders)
+                    {
+                        var subNode = await CreateTreeNodeAsync(sub);
+                        args.Node.Children.Add(subNode);
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+        }
+    }
+
+    // Okida automatskog punjenja desnog panela otvorenih fajlova foldera (`LoadFilesAsync`) rednim odabirom mapiranja asocirane TreeViewNode inte.
+    private async void OnFolderTreeDoubleTapped(object sender, Microsoft.UI.Xaml.Input.DoubleTappedRoutedEventArgs e)
+    {
+        try
+        {
+            var selectedNode = FolderTreeView.SelectedNode;
+            if (selectedNode == null) return;
+
+            if (!_treeNodeData.TryGetValue(selectedNode, out var entry)) return;
+
+            var disk = _allDisks.FirstOrDefault(d => d.Id == entry.DiskId);
+            if (disk == null) return;
+
+            _currentDisk = disk;
+
+            if (entry.Id == 0)
+            {
+                // Disk root node (entry.Id == 0)
+                _currentParentId = null;
+                await LoadFilesAsync(disk.Id, null);
+                UpdateBreadcrumb();
+            }
+            else
+            {
+                _currentParentId = entry.Id;
+                await LoadFilesAsync(disk.Id, entry.Id);
+                UpdateBreadcrumbFromPath(entry.Path);
+            }
+        }
+        catch (Exception ex)
+        {
+        }
+    }
+
+    private void OnFolderTreeItemInvoked(TreeView sender, TreeViewItemInvokedEventArgs args)
+    {
+    }
+}
