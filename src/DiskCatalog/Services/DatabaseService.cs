@@ -6,6 +6,7 @@ namespace DiskCatalog.Services
     public class DatabaseService : IDisposable
     {
         private readonly string _connectionString;
+        private readonly string _dbFile;
         private SqliteConnection? _connection;
         private bool _disposed;
 
@@ -26,6 +27,7 @@ namespace DiskCatalog.Services
 
             var dbFile = dbPath ?? Path.Combine(appDataPath, "disk_catalog.db");
             _connectionString = $"Data Source={dbFile}";
+            _dbFile = dbFile;
 
             EnableAutoVacuum(dbFile);
             Initialize();
@@ -429,8 +431,7 @@ namespace DiskCatalog.Services
             SqliteConnection.ClearAllPools();
 
             // Otwórz nowe połączenie do usuwania i VACUUM
-            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            var dbPath = Path.Combine(appDataPath, "DiskCatalog", "disk_catalog.db");
+            var dbPath = _dbFile;
             var vacuumConnectionString = $"Data Source={dbPath}";
 
             await using (var conn = new SqliteConnection(vacuumConnectionString))
@@ -540,8 +541,7 @@ namespace DiskCatalog.Services
             GC.Collect();
             await Task.Delay(200);
 
-            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            var dbPath = Path.Combine(appDataPath, "DiskCatalog", "disk_catalog.db");
+            var dbPath = _dbFile;
 
             // Usuń stare pliki WAL i SHM
             var walPath = dbPath + "-wal";
@@ -957,7 +957,7 @@ namespace DiskCatalog.Services
         {
             // Simple escape for FTS5
             var words = query.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            return string.Join(" ", words.Select(w => $"\"{w}\"*"));
+            return string.Join(" ", words.Select(w => $"\"{w.Replace("\"", "\"\"")}\"*"));
         }
 
         // Duplicates
