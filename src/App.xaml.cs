@@ -27,13 +27,13 @@ public partial class App : Application
         var services = new ServiceCollection();
         services.AddSingleton<LocalizationService>();
         services.AddSingleton<DatabaseService>();
-        services.AddSingleton<HashService>();
-        services.AddSingleton<ScanService>();
+        // The scanner is transient: each scan subscribes to its own ProgressChanged
+        services.AddTransient<DiskScannerService>();
         services.AddSingleton<LicenseService>();
         services.AddSingleton<SettingsService>();
-        services.AddSingleton<DiskCatalog.Services.FileMetadataService>();
-        services.AddSingleton<DiskCatalog.Services.VideoProcessingService>();
-        services.AddSingleton<DiskCatalog.Services.ThumbnailDatabaseService>();
+        services.AddSingleton(sp => sp.GetRequiredService<SettingsService>().Settings);
+        services.AddSingleton<ExportService>();
+        services.AddSingleton<CurrencyService>();
 
         _serviceProvider = services.BuildServiceProvider();
     }

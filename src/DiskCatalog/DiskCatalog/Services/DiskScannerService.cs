@@ -102,6 +102,9 @@ public class DiskScannerService
             var existingDisk = await _db.GetDiskByNameAsync(diskName);
             isNewDisk = existingDisk == null;
 
+            // Pliki z poprzedniego skanu - do historii zmian
+            var previousFiles = existingDisk != null ? await _db.GetAllFilePathsForDiskAsync(existingDisk.Id) : null;
+
             if (existingDisk != null)
             {
                 // Usuń stare dane
@@ -291,6 +294,13 @@ public class DiskScannerService
             disk.TotalSize = progress.BytesScanned;
             disk.ScanDurationSeconds = (int)stopwatch.Elapsed.TotalSeconds;
             await _db.UpdateDiskAsync(disk);
+
+            // Zapisz historię skanu i zmiany względem poprzedniego skanu
+            var historyId = await _db.SaveScanHistoryAsync(diskId, disk.TotalFiles, disk.TotalFolders, disk.TotalSize, disk.ScanDurationSeconds);
+            if (previousFiles != null)
+            {
+                await _db.SaveScanChangesAsync(historyId, GetScanChanges(previousFiles, await _db.GetAllFilePathsForDiskAsync(diskId)));
+            }
 
             // Optimize database
             await _db.VacuumAsync();
@@ -525,6 +535,26 @@ public class DiskScannerService
         }
 
         return (dirFileCount, dirTotalSize);
+    }
+
+    /// <summary>
+    /// Pliki dodane, usunięte i zmienione (inny rozmiar lub data) od poprzedniego skanu.
+    /// </summary>
+    private static List<ScanChange> GetScanChanges(
+        Dictionary<string, (long size, DateTime? modifiedDate)> before,
+        Dictionary<string, (long size, DateTime? modifiedDate)> after)
+    {
+        var changes = new List<ScanChange>();
+        foreach (var (path, file) in after)
+        {
+            if (!before.TryGetValue(path, out var old))
+                changes.Add(new ScanChange { ChangeType = ScanChange.Added, FilePath = path, FileName = Path.GetFileName(path), FileSize = file.size });
+            else if (old != file)
+                changes.Add(new ScanChange { ChangeType = ScanChange.Modified, FilePath = path, FileName = Path.GetFileName(path), FileSize = file.size });
+        }
+        foreach (var (path, file) in before.Where(f => !after.ContainsKey(f.Key)))
+            changes.Add(new ScanChange { ChangeType = ScanChange.Removed, FilePath = path, FileName = Path.GetFileName(path), FileSize = file.size });
+        return changes;
     }
 
     private static string GetRelativePath(string fullPath, string basePath)
@@ -785,7 +815,7 @@ public class DiskScannerService
                     if (_cts.Token.IsCancellationRequested) break;
 
                     var file = files[i];
-                    int trackNumber = i + 1;
+                    int trackNumber = cdInfo.Tracks[i].TrackNumber;
 
                     try
                     {
