@@ -100,6 +100,7 @@ public sealed partial class LicenseDialog : ContentDialog
         
         // Show progress bar
         TrialProgressGrid.Visibility = Visibility.Visible;
+        TrialProgress.Maximum = 30; // okres próbny: 30 dni (LicenseService)
         TrialProgress.Value = daysLeft;
         TrialDaysText.Text = string.Format(_loc["LicenseDialog_TrialDaysFormat"], daysLeft);
         

@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using DiskCatalog.Services;
-using DiskCatalog.Resources;
 using Windows.System;
 
 namespace DiskCatalog.Views;
@@ -27,6 +26,7 @@ public sealed partial class SplashDialog : ContentDialog
         ContinueText.Text = _loc["Splash.Continue"];
         BuyButtonText.Text = _loc["Splash.Buy"];
         CopyrightText.Text = _loc["Splash.Copyright"];
+        TrialLabelText.Text = _loc["Splash.TrialDays"];
     }
     
     private void UpdateTrialInfo()
@@ -40,6 +40,7 @@ public sealed partial class SplashDialog : ContentDialog
                 LicenseTypeText.Text = _loc["License.Trial"];
                 TrialInfoPanel.Visibility = Visibility.Visible;
                 TrialDaysText.Text = string.Format(_loc["License.DaysRemaining"], daysRemaining);
+                TrialProgressBar.Maximum = 30; // okres próbny: 30 dni (LicenseService)
                 TrialProgressBar.Value = daysRemaining;
                 
                 // Изменяем цвет прогресса в зависимости от оставшихся дней

@@ -1,5 +1,6 @@
 using DiskCatalog.Models;
 using DiskCatalog.Services;
+using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -53,6 +54,7 @@ namespace DiskCatalog.Views
             try
             {
                 PopulateMediaTypes();
+                foreach (var category in Models.Category.GetDefaultCategories()) CategoryComboBox.Items.Add(new ComboBoxItem { Content = category.Name, Tag = category.Name });
                 UpdateLocalizedStrings();
                 UpdateStepUI();
 
@@ -322,7 +324,7 @@ namespace DiskCatalog.Views
                         }
 
                         // Ustaw domyślną nazwę
-                        DiskNameTextBox.Text = $"Audio CD ({_audioCdInfo.TrackCount} {_loc["AudioCD_TrackCount"].Replace("{0}", _audioCdInfo.TrackCount.ToString())})";
+                        DiskNameTextBox.Text = $"Audio CD ({_loc["AudioCD_TrackCount"].Replace("{0}", _audioCdInfo.TrackCount.ToString())})";
 
                         // Pokaż info
                         var duration = _audioCdInfo.TotalDuration;
@@ -334,6 +336,7 @@ namespace DiskCatalog.Views
 
                         // Przejdź do kroku 3 (nazwa dysku)
                         GoToStep(3);
+                        ErrorInfoBar.IsOpen = true; // GoToStep zamyka pasek - informacja o Audio CD ma zostać
                         return;
                     }
                 }

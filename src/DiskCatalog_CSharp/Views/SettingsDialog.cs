@@ -199,17 +199,21 @@ public sealed partial class SettingsDialog : ContentDialog
     private async void OnManageLicenseClick(object sender, RoutedEventArgs e)
     {
         // Close this dialog first
+        var closed = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        this.Closed += (s, args) => closed.TrySetResult();
         this.Hide();
 
         // Open license dialog - need XamlRoot for secondary dialogs
         if (this.XamlRoot != null)
         {
             var licenseDialog = new LicenseDialog(this.XamlRoot);
+            await closed.Task; // only one ContentDialog can be open at a time: wait until this one has closed
             await licenseDialog.ShowAsync();
 
             if (licenseDialog.ShouldExit)
             {
                 ShouldExitApp = true;
+                Application.Current.Exit(); // the caller read ShouldExitApp when this dialog closed, before the licence dialog
             }
         }
     }
