@@ -6,6 +6,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 using Microsoft.UI.Xaml.Media;
 using Windows.UI;
+using DiskCatalog.Models;
 using DiskCatalog.Services;
 using DiskCatalog.Views;
 
@@ -36,6 +37,19 @@ public partial class App : Application
         services.AddSingleton<CurrencyService>();
 
         _serviceProvider = services.BuildServiceProvider();
+    }
+
+    /// <summary>The main window (the parent of file pickers opened from dialogs).</summary>
+    public MainWindow? MainWindow => _window;
+
+    // Sets the file-type texts and colours from the services, then creates and shows the main window.
+    protected override void OnLaunched(LaunchActivatedEventArgs args)
+    {
+        FileTypeDescriptionService.Localization = GetService<LocalizationService>();
+        FileEntry.ColorSettings = GetService<SettingsService>().Settings.Colors;
+
+        _window = new MainWindow();
+        _window.Activate();
     }
 
     // Izvlači i vraća registrovani objekat određenog servisa kroz statičnu metodu generičkog tipa.

@@ -6,7 +6,6 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.System;
 using System.Text.Json;
 using Windows.Storage.Pickers;
-using DiskCatalog.Views.Dialogs;
 
 namespace DiskCatalog.Views;
 
@@ -124,6 +123,14 @@ public sealed partial class MainWindow
                 UpdateStatusBar(null);
             }
         }
+    }
+
+    private async void OnScanHistoryClick(object sender, RoutedEventArgs e)
+    {
+        if (DiskListView.SelectedItem is not Disk disk) return;
+
+        var dialog = new ScanHistoryDialog(_db, disk.Id, disk.Name) { XamlRoot = Content.XamlRoot };
+        await dialog.ShowAsync();
     }
 
     private async void OnExportCatalogClick(object sender, RoutedEventArgs e)

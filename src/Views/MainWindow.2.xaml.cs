@@ -47,7 +47,7 @@ public sealed partial class MainWindow : Window
         _appWindow = AppWindow.GetFromWindowId(windowId);
 
         _appWindow.Resize(new Windows.Graphics.SizeInt32(1300, 800));
-        _appWindow.Closing += OnWindowClosing;
+        _appWindow.Closing += MainWindow_Closing;
 
         _loc = App.GetService<LocalizationService>();
         _settings = App.GetService<SettingsService>();
@@ -63,215 +63,6 @@ public sealed partial class MainWindow : Window
         UpdateLocalizedStrings();
         PopulateLanguageMenu();
         UpdateBreadcrumb();
-    }
-
-    // Dok je prozor aktiviran (po startu ili promeni fokusa), ukoliko je to po prvi put i prikazan je folder glazbe,
-    // briše stare privremene JPEG sličice audio fajlova iz AppData/Temp/DiskCatalog_Cache direktora u pozadini.
-    private async void OnWindowActivated(object sender, WindowActivatedEventArgs args)
-    {
-        if (args.WindowActivationState == WindowActivationState.Deactivated) return;
-
-        if (_prefsLoaded) return;
-
-        // Pri startu sav sadržaj ima istu mogućnost unosa:
-        // samo jedan proveri da li je licenca istekla, ili je u "VerificationFailed" stanju (nedostupan internet).
-        // Ako jeste - offline korisnik mora da se poveže da bi dobio update listinga/foldera.
-        bool licenseValid = await CheckLicenseAsync();
-        if (!licenseValid)
-        {
-            return;
-        }
-
-        _prefsLoaded = true;
-
-        // U pozadini briši stale temp fajlove sa uglova ekrana pri nastartu biblioteke
-        _ = PreviewHelper.CleanupTempFilesAsync();
-
-        if (_thumbnailDb == null)
-        {
-            try
-            {
-                var localFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
-                _thumbnailDb = await ThumbnailDatabaseService.OpenOrCreateAsync(localFolder);
-                _catalogProcessingService = new CatalogProcessingService(_db, _metadataJobService, _videoJobService, _thumbnailDb);
-            }
-            catch (Exception tdbEx)
-            {
-                System.Diagnostics.Debug.WriteLine($"ThumbnailDB failed to open: {tdbEx.Message}");
-            }
-        }
-        _metadataJobService.StartWorker();
-        _videoJobService.StartWorker();
-        await LoadFolderTreeAsync();
-        await LoadFilesAsync();
-        UpdateBreadcrumb();
-    }
-
-    // Vrši disk license verifikaciju na aktivaciji eksplicitne glavnog shell-a aplikacije:
-    // pokreće LicenseCheckDialog i prati kako se stanje u njemu promenilo da bi prikazao greške slučajeva.
-    private async System.Threading.Tasks.Task<bool> CheckLicenseAsync()
-    {
-        try
-        {
-            var dialog = new LicenseCheckDialog
-            {
-                XamlRoot = Content.XamlRoot,
-                RequestedTheme = ElementTheme.Light
-            };
-            
-            await ShowSplashScreenAsync();
-            await dialog.ShowAsync();
-            
-            // Hide the splash screen now regardless of the license result, before showing the MessageDialog
-            if (!_isSplashScreenDismissed)
-            {
-                _isSplashScreenDismissed = true;
-                EncodingSplashScreen.Visibility = Visibility.Collapsed;
-            }
-            
-            switch (dialog.Result)
-            {
-                case LicenseCheckResult.LicenseExpired:
-                    var expiredDialog = new ContentDialog
-                    {
-                        XamlRoot = Content.XamlRoot,
-                        Title = _loc["Error"],
-                        Content = _loc["LicenseExpired"],
-                        PrimaryButtonText = _loc["OK"],
-                        DefaultButton = ContentDialogButton.Primary,
-                        RequestedTheme = ElementTheme.Light
-                    };
-                    await expiredDialog.ShowAsync();
-                    Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().UnregisterKey();
-                    Application.Current.Exit();
-                    return false;
-                    
-                case LicenseCheckResult.VerificationFailed:
-                    var failedDialog = new ContentDialog
-                    {
-                        XamlRoot = Content.XamlRoot,
-                        Title = _loc["Error"],
-                        Content = _loc["VerificationFailed"],
-                        PrimaryButtonText = _loc["OK"],
-                        DefaultButton = ContentDialogButton.Primary
-                    };
-                    await failedDialog.ShowAsync();
-                    Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().UnregisterKey();
-                    Application.Current.Exit();
-                    return false;
-                    
-                case LicenseCheckResult.Valid:
-                    return true;
-            }
-            return true;
-        }
-        catch (InvalidOperationException)
-        {
-            // The application window clients likely lack a live XamlRoot (e.g. minimized, hidden, or unmapped).
-            // Terminate the launch cleanly.
-            Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent().UnregisterKey();
-            Application.Current.Exit();
-            return false;
-        }
-    }
-
-    // Prikazuje splash screen za biometrijsko šifrovanje sa progress ringom
-    private async Task ShowSplashScreenAsync()
-    {
-        System.Diagnostics.Debug.WriteLine("ShowSplashScreenAsync started");
-        System.Diagnostics.Debug.WriteLine($"_encryptionService is null: {_encryptionService is null}");
-        System.Diagnostics.Debug.WriteLine($"EncodingSplashScreen is null: {EncodingSplashScreen is null}");
-
-        // Record when we start showing the splash screen
-        _splashScreenStartTime = DateTime.Now;
-        _isSplashScreenDismissed = false;
-
-        // Clean up any existing event handler from a previous call
-        if (_encryptionService != null && _currentEntropyHandler != null)
-        {
-            _encryptionService.PropertyChanged -= _currentEntropyHandler;
-            System.Diagnostics.Debug.WriteLine("Removed previous event handler");
-        }
-
-        // Create a new event handler that tracks time
-        _currentEntropyHandler = async (s, e) =>
-        {
-            System.Diagnostics.Debug.WriteLine($"Property changed event fired: PropertyName='{e.PropertyName}'");
-
-            // Handle specific property changes
-            if (e.PropertyName == "EncryptionProgress")
-            {
-                System.Diagnostics.Debug.WriteLine($"EncryptionProgress: {_encryptionService?.EncryptionProgress}");
-                UpdateSplashScreenProgress(_encryptionService!.EncryptionProgress);
-
-                // When progress reaches 100%, check if we need to ensure splash screen is visible for minimum time
-                if (_encryptionService!.EncryptionProgress == 100 && !_isSplashScreenDismissed)
-                {
-                    // Calculate elapsed time and ensure minimum display time
-                    var elapsed = DateTime.Now - _splashScreenStartTime;
-                    const int minDisplayMs = 1500;
-
-                    if (elapsed.TotalMilliseconds < minDisplayMs)
-                    {
-                        // Wait for remaining time
-                        var remainingMs = minDisplayMs - (int)elapsed.TotalMilliseconds;
-                        System.Diagnostics.Debug.WriteLine($"Waiting {remainingMs}ms for minimum display time");
-                        await System.Threading.Tasks.Task.Delay(remainingMs);
-                    }
-
-                    // Now safe to hide the splash screen
-                    _isSplashScreenDismissed = true;
-                    EncodingSplashScreen.Visibility = Visibility.Collapsed;
-                    System.Diagnostics.Debug.WriteLine("After delay: Splash screen hidden (Visibility=Collapsed)");
-                }
-            }
-            else if (e.PropertyName == "EncryptionComplete")
-            {
-                System.Diagnostics.Debug.WriteLine($"EncryptionComplete property changed to: {(bool)_encryptionService!.EncryptionComplete}");
-                // When encryption completes (either success or error), hide splash immediately
-                if ((bool)_encryptionService!.EncryptionComplete && !_isSplashScreenDismissed)
-                {
-                    _isSplashScreenDismissed = true;
-                    System.Diagnostics.Debug.WriteLine("Encryption completed - hiding splash screen immediately");
-                    EncodingSplashScreen.Visibility = Visibility.Collapsed;
-                }
-            }
-        };
-        _encryptionService!.PropertyChanged += _currentEntropyHandler;
-
-        // Set splash screen to visible
-        EncodingSplashScreen.Visibility = Visibility.Visible;
-        System.Diagnostics.Debug.WriteLine($"EncodingSplashScreen set to Visibility=Visible");
-
-        // Check if encryption might already be complete by this point
-        if (_encryptionService!.EncryptionProgress == 100 && (bool)_encryptionService!.EncryptionComplete && !_isSplashScreenDismissed)
-        {
-            System.Diagnostics.Debug.WriteLine("Encryption already complete - splash screen showing but will handle delay in event handler");
-        }
-
-        // Safety timeout: if encryption hasn't completed after 10 seconds, hide splash AFTER minimum time
-        _ = System.Threading.Tasks.Task.Delay(10000).ContinueWith(_ =>
-        {
-            if (!_isSplashScreenDismissed)
-            {
-                var elapsed = DateTime.Now - _splashScreenStartTime;
-                const int minDisplayMs = 1500;
-
-                if (elapsed.TotalMilliseconds < minDisplayMs)
-                {
-                    // Wait for remaining time
-                    var remainingMs = minDisplayMs - (int)elapsed.TotalMilliseconds;
-                    System.Threading.Tasks.Task.Delay(remainingMs);
-                }
-
-                _isSplashScreenDismissed = true;
-                DispatcherQueue.TryEnqueue(() =>
-                {
-                    EncodingSplashScreen.Visibility = Visibility.Collapsed;
-                    System.Diagnostics.Debug.WriteLine("Safety timeout: Splash screen hidden after minimum display time");
-                });
-            }
-        });
     }
 
     private async System.Threading.Tasks.Task LoadDisksAsync()
@@ -667,5 +458,11 @@ public sealed partial class MainWindow : Window
 
     private void OnFolderTreeItemInvoked(TreeView sender, TreeViewItemInvokedEventArgs args)
     {
+        // Clicking a node opens the folder, like a double-click
+        if (args.InvokedItem is TreeViewNode node)
+        {
+            FolderTreeView.SelectedNode = node;
+            OnFolderTreeDoubleTapped(sender, null!);
+        }
     }
 }

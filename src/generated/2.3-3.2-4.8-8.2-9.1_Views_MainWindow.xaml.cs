@@ -106,7 +106,7 @@ public sealed partial class MainWindow : Window
         try
         {
             var exportService = App.GetService<ExportService>();
-            await exportService.ExportFolderToCsvAsync(_currentDisk.Id, targetFolderId, targetPath, file.Path, includeHeaders: true);
+            await exportService.ExportFolderToCsvAsync(_currentDisk.Id, targetFolderId, targetPath, file.Path, includeSubfolders: true);
 
             var dialog = new ContentDialog
             {

@@ -1,4 +1,6 @@
+using System.IO.Compression;
 using System.Text.Json;
+using DiskCatalog.Models;
 using DiskCatalog.Services;
 
 namespace DiskCatalog.Tests;
@@ -47,5 +49,22 @@ public class ExportServiceTests
         Assert.Equal(4, folderLines.Length);
         Assert.StartsWith("\"E:\\Holidays\\Sub\\sea.png\",\"sea.png\"", folderLines[2]);
         Assert.DoesNotContain(folderLines, l => l.Contains("notes.txt"));
+    }
+
+    [Fact]
+    public void TheCompressedDiskExportIsBrotliCompressedJson()
+    {
+        var export = new DiskExportData
+        {
+            DiskName = "Photos",
+            Files = [new FileExportData { FileName = "sea.png", Path = "Holidays/sea.png", Size = 1000 }]
+        };
+
+        var compressed = CatalogExportService.CompressToBrotli(export);
+
+        using var json = new BrotliStream(new MemoryStream(compressed), CompressionMode.Decompress);
+        var read = JsonSerializer.Deserialize<DiskExportData>(json)!;
+        Assert.Equal("Photos", read.DiskName);
+        Assert.Equal(("Holidays/sea.png", 1000L), (read.Files.Single().Path, read.Files.Single().Size));
     }
 }

@@ -228,6 +228,11 @@ namespace DiskCatalog.Views
             ToolTipService.SetToolTip(EmptyStateAddButton, _loc["Tooltip_ClickToAddDisk"]);
             ToolTipService.SetToolTip(BtnCloseSearchResults, _loc["Tooltip_CloseResults"]);
             ToolTipService.SetToolTip(BtnCancelScan, _loc["Tooltip_CancelScan"]);
+            BtnMore.Content = _loc["Menu_More"];
+            MenuScanHistory.Text = _loc["Menu_ScanHistory"];
+            MenuColorSettings.Text = _loc["Menu_ColorSettings"];
+            MenuAbout.Text = _loc["Menu_About"];
+            MenuExit.Text = _loc["Menu_Exit"];
 
             // Media type filter panel
             FilterByMediaTypeText.Text = _loc["Label_FilterByMediaType"];
@@ -339,44 +344,6 @@ namespace DiskCatalog.Views
             }
         }
 
-        private async void OnAddDiskClick(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                var dialog = new AddDiskDialog { XamlRoot = Content.XamlRoot };
-
-                var result = await dialog.ShowAsync();
-                System.Diagnostics.Debug.WriteLine($"ContentDialog result: {result}");
-
-                // Dialog.Hide() is always called via IsOpen=false, so result could be Cancel too
-                // We need to check afterwards
-                if (result == ContentDialogResult.Primary)
-                {
-                    var path = dialog.SelectedFolderPath;
-
-                    System.Diagnostics.Debug.WriteLine($"SelectedFolderPath: '{path}'");
-
-                    if (!string.IsNullOrEmpty(path))
-                    {
-                        System.Diagnostics.Debug.WriteLine($"Starting scan for: {path}");
-                        await ScanDiskAsync(path, dialog.DiskName, dialog.DiskCategory, dialog.DiskNotes, dialog.DiskColor,
-                            dialog.GenerateThumbnails, dialog.GenerateAudioPreviews, dialog.GenerateVideoThumbnails, dialog.MediaType, dialog.ThumbnailQuality);
-                    }
-                    else
-                    {
-                        ShowInfo("No folder selected!");
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                _ = _logger.LogAppErrorAsync($"{LogCategory.AddDisk} - Error in OnAddDiskClick: {ex.Message}", ex.StackTrace);
-                System.Diagnostics.Debug.WriteLine($"Error in OnAddDiskClick: {ex.Message}");
-                System.Diagnostics.Debug.WriteLine($"Stack: {ex.StackTrace}");
-                ShowInfo($"Error: {ex.Message}");
-            }
-        }
-
         private void OnDiskItemRightTapped(object sender, Microsoft.UI.Xaml.Input.RightTappedRoutedEventArgs e)
         {
             if (sender is FrameworkElement element && element.DataContext is Disk disk)
@@ -389,43 +356,7 @@ namespace DiskCatalog.Views
         {
             if (sender is MenuFlyoutItem item && item.Tag is Disk disk)
             {
-                await ShowRenameDiskDialogAsync(disk);
-            }
-        }
-
-        /// <summary>
-        /// Show rename disk dialog for a specific disk
-        /// </summary>
-        private async Task ShowRenameDiskDialogAsync(Disk disk)
-        {
-            var dialog = new RenameDiskDialog(disk) { XamlRoot = Content.XamlRoot };
-
-            var result = await dialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
-            {
-                var newName = dialog.NewName;
-                if (!string.IsNullOrEmpty(newName) && newName != disk.Name)
-                {
-                    await _db.RenameDiskAsync(disk.Id, newName);
-                    await LoadDisksAsync();
-                    NoteActionComplete($"Rename Disk {disk.Name}", $"Renamed to {newName}");
-
-                    // Update current disk if renamed
-                    if (_currentDisk?.Id == disk.Id)
-                    {
-                        _currentDisk.Name = newName;
-                    }
-
-                    // Update file list if showing this disk
-                    if (FileListView.ItemsSource is ObservableCollection<FileEntry> items)
-                    {
-                        var fileEntry = items.FirstOrDefault(f => f.Id == disk.Id);
-                        if (fileEntry != null)
-                        {
-                            fileEntry.FileName = newName;
-                        }
-                    }
-                }
+                await RenameDiskAsync(disk);
             }
         }
 
@@ -433,305 +364,11 @@ namespace DiskCatalog.Views
         {
             if (sender is MenuFlyoutItem item && item.Tag is Disk disk)
             {
-                await ShowEditDiskDialogAsync(disk);
-            }
-        }
-
-        /// <summary>
-        /// Show edit disk dialog for a specific disk
-        /// </summary>
-        private async Task ShowEditDiskDialogAsync(Disk disk)
-        {
-            var dialog = new EditDiskDialog(disk) { XamlRoot = Content.XamlRoot };
-
-            var result = await dialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
-            {
-                disk.Category = dialog.DiskCategory;
-                disk.MediaType = dialog.DiskMediaType;
-                disk.Color = dialog.DiskColor;
-                disk.Notes = dialog.DiskNotes;
-                await _db.SaveDiskAsync(disk);
-                await LoadDisksAsync();
-                NoteActionComplete($"Edit Disk {disk.Name}", $"Updated to type {dialog.DiskMediaType}, color {dialog.DiskColor}");
-            }
-        }
-
-        private async void OnDeleteDiskClick(object sender, RoutedEventArgs e)
-        {
-            if (DiskListView.SelectedItem is Disk disk)
-            {
-                var dialog = new ContentDialog
-                {
-                    Title = _loc["Dialog_DeleteDisk"],
-                    Content = $"{_loc["Dialog_DeleteDiskConfirm"].Replace("{0}", disk.Name)}\n\n{_loc["Msg_ActionCannotBeUndone"]}",
-                    PrimaryButtonText = _loc["Btn_Delete"],
-                    CloseButtonText = _loc["Btn_Cancel"],
-                    XamlRoot = Content.XamlRoot
-                };
-
-                var result = await dialog.ShowAsync();
-                if (result == ContentDialogResult.Primary)
-                {
-                    await _db.DeleteDiskAsync(disk.Id);
-                    await LoadDisksAsync();
-                    _currentDisk = null;
-                    ((UIElement)EmptyFileState).Visibility = Visibility.Visible;
-                    ((ItemsControl)FileListView).ItemsSource = null;
-                    
-                    // Clean up disk-specific thumbnail cache directory
-                    _thumbnails.CleanupDiskCache(disk.Id);
-                    
-                    NoteActionComplete($"Delete Disk {disk.Name}");
-                }
+                await EditDiskAsync(disk);
             }
         }
 
         // ==================== Async Scanning ====================
-
-        private async Task ScanDiskAsync(string path, string name, string category, string notes, string color,
-            bool generateThumbnails = false, bool generateAudioPreviews = false, bool generateVideoThumbnails = false,
-            MediaType mediaType = MediaType.ExternalHDD, ThumbnailQuality thumbnailQuality = ThumbnailQuality.Low)
-        {
-            // Check if it's an audio CD
-            if (_scanner.IsAudioCd(path))
-            {
-                await ScanAudioCdAsync(path, name, category, notes, color, generateAudioPreviews);
-                return;
-            }
-
-            // Show scan progress
-            ((FrameworkElement)ScanOverlay).Visibility = Visibility.Visible;
-            Interlocked.Exchange(ref _mainScanFileCount, 0L);
-            _mainScanStopwatch.Restart();
-            ((ProgressBar)ScanProgressBar).IsIndeterminate = true;
-            // Pre-fill phase label so it's visible even before the first progress callback
-            ScanPhaseText.Text = _loc["Scan_Counting"];
-            ScanProgressText.Text = _loc["Scan_CountingFiles"];
-            ScanSpeedText.Text = "";
-            ScanCurrentItemText.Text = path;
-
-            // Fire background count (up to 2s; progress bar stays indeterminate).
-            // Inject result into ScanStatisticsService so the width formula uses the correct
-            // maxFileCount. For 2M+ files count returns 0 - formula falls back to queryMaxCount
-            // and keeps evolving as an overestimate, which is harmless.
-            var scanCts = new CancellationTokenSource();
-            _ = Task.Run(() =>
-            {
-                long c = _scanner.CountFiles(path, scanCts.Token);
-                if (c > 0) _scanStats.InjectValidatedMax(c);
-            });
-
-            // Progress handler - ProgressBar/speed on UI thread; status text via rate-limited UpdateScanText.
-            // MainScanMaxFileCount kept in sync so the legacy delete-file widening path still works.
-            var totalFilesExpected = 0L;
-            var progress = new Progress<ScanProgress>(p =>
-            {
-                MainScanMaxFileCount = _scanStats.MaxFileCount;
-                totalFilesExpected = (long)p.TotalFiles;
-                Interlocked.Exchange(ref _mainScanFileCount, (long)p.FilesScanned);
-                string? phase = null;
-                if (p.TotalFiles <= 0)
-                {
-                    phase = _loc["Scan_Counting"];
-                    ((ProgressBar)ScanProgressBar).IsIndeterminate = true;
-                    ScanProgressText.Text = _loc["Scan_CountingFiles"];
-                    ScanSpeedText.Text = "";
-                }
-                else
-                {
-                    ((ProgressBar)ScanProgressBar).IsIndeterminate = false;
-                    ScanProgressBar.Minimum = 0;
-                    ScanProgressBar.Maximum = p.TotalFiles;
-                    ScanProgressBar.Value = p.FilesScanned;
-                    ScanProgressText.Text = $"{p.FilesScanned:N0} / {p.TotalFiles:N0}";
-                    if (_mainScanStopwatch.Elapsed.TotalSeconds > 0.5)
-                    {
-                        var fps = p.FilesScanned / _mainScanStopwatch.Elapsed.TotalSeconds;
-                        var remaining = p.TotalFiles - p.FilesScanned;
-                        var eta = fps > 0 ? TimeSpan.FromSeconds(remaining / fps) : TimeSpan.Zero;
-                        ScanSpeedText.Text = $"{fps:F0} /s | ETA: {eta.Minutes}m {eta.Seconds}s";
-                    }
-                }
-                UpdateScanText(p.CurrentFile, phase);
-            });
-            
-            try
-            {
-                // Thumbnail pre-pass
-                if (generateThumbnails && _currentDisk != null)
-                {
-                    ScanPhaseText.Text = _loc["Scan_GeneratingThumbnails"];
-                    ScanCurrentItemText.Text = string.Format(_loc["Scan_PreparingThumbnails"]);
-
-                    var preScanProgress = new Progress<string>(file =>
-                    {
-                        UpdateScanText(file, _loc["Scan_GeneratingThumbnails"]);
-                    });
-
-                    await _scanner.PreGenerateThumbnailsAsync(
-                        path,
-                        _currentDisk.Id,
-                        thumbnailQuality,
-                        null,
-                        0,
-                        preScanProgress,
-                        _scanCts.Token);
-                }
-
-                // Perform full scan in background thread
-                var stats = await Task.Run(async () => await _scanner.ScanDirectoryFullAsync(
-                    path, 
-                    _currentDisk?.Id ?? 0, 
-                    null,
-                    generateThumbnails,
-                    generateAudioPreviews,
-                    generateVideoThumbnails,
-                    thumbnailQuality,
-                    progress,
-                    _scanCts.Token,
-                    flushThreshold: 0));
-
-                // Save disk
-                var disk = new Disk
-                {
-                    Name = name,
-                    Path = path,
-                    Category = category,
-                    MediaType = mediaType,
-                    TotalFiles = stats.FileCount,
-                    TotalSize = stats.TotalSize,
-                    FreeSpace = FreeSpaceHelper.GetFreeSpace(path),
-                    DateAdded = DateTime.Now,
-                    Color = color,
-                    Notes = notes
-                };
-                
-                await _scanner.SaveDiskAscAsync(disk);
-                await LoadDisksAsync();
-                UpdateStatusBar();
-                NoteActionComplete($"Scan Disk {disk.Name}", $"{stats.FileCount} files found ({FormatSize(stats.TotalSize)})");
-            }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Error scanning disk: {ex.Message}");
-                await _logger.LogAppErrorAsync($"{LogCategory.Scan} - Error scanning disk", ex.Message);
-                ApplyVolumeHealthStateAfterScanFailure(ex);
-            }
-            finally
-            {
-                scanCts.Cancel();
-                scanCts.Dispose();
-                ((FrameworkElement)ScanOverlay).Visibility = Visibility.Collapsed;
-                ScanPhaseText.Text = _loc["Scan_Working"];
-            }
-        }
-
-        private async Task ScanAudioCdAsync(string path, string name, string category, string notes, string color, bool generateAudioPreviews = false)
-        {
-            var driveLetter = Path.GetPathRoot(path)?.TrimEnd('\\', '/') ?? "";
-            var isAudioCD = _db.IsDirectoryAudioCD(path);
-            
-            if (isAudioCD)
-            {
-                // Get volume info for notes
-                var cdVolInfo = VolumeHelper.GetVolumeInfo(path);
-                // Get track count from seek tables to prevent pre-gap track duplication
-                var seekTableIndices = _db.ReadAllSeekTablesForDrive(driveLetter);
-                var expectedTrackCount = seekTableIndices.Count > 0 
-                    ? seekTableIndices.Values.SelectMany(list => list).Max(t => t.TocTrackNumber)
-                    : 0;
-                
-                var disk = new Disk
-                {
-                    Name = name,
-                    Path = path,
-                    Category = category,
-                    MediaType = MediaType.CDDisc,
-                    VolumeLabel = cdVolInfo.AudioLabel ?? "Audio CD",
-                    TotalFiles = 0, // Will be updated after scan
-                    TotalSize = 0, // Will be updated after scan
-                    DateAdded = DateTime.Now,
-                    Color = color,
-                    Notes = notes,
-                    VolumeSerialNumber = cdVolInfo.SerialHex,
-                    Cluster = cdVolInfo.ClusterSizeBytes
-                };
-
-                await _scanner.SaveDiskAscAsync(disk);
-                
-                // Save seek tables if available
-                if (seekTableIndices.Count > 0)
-                {
-                    var binding = _db.GetAudioCdBinding(path);
-                    var archiveId = binding?.ArchiveId;
-                    _db.SaveAudioCdSeekTables(driveLetter.TrimEnd('\\'), seekTableIndices, expectedTrackCount, archiveId);
-                }
-                
-                // Update notes with unique track count
-                var trackCountStr = expectedTrackCount > 0 ? $"{expectedTrackCount} tracks" : "unknown";
-                disk.Notes = $"{notes}{(string.IsNullOrEmpty(notes) ? "" : "\n")}Audio CD - {trackCountStr}";
-                await _db.SaveDiskAsync(disk);
-
-                // Count tracks after save (UpdateCdDiskInfoAsync needs the disk to exist)
-                await _db.UpdateCdDiskInfoAsync(path);
-                await LoadDisksAsync();
-                return;
-            }
-
-            ((FrameworkElement)ScanOverlay).Visibility = Visibility.Visible;
-            ((ProgressBar)ScanProgressBar).IsIndeterminate = true;
-            ScanProgressText.Text = _loc["Msg_ReadingTOC"];
-
-            try
-            {
-                // Perform full scan in background thread (handles Audio CD TOC + files)
-                var stats = await Task.Run(async () => await _scanner.ScanDirectoryFullAsync(
-                    path, 
-                    0, // disk ID will be set after save
-                    null,
-                    false,
-                    generateAudioPreviews,
-                    false,
-                    ThumbnailQuality.Low,
-                    null,
-                    _scanCts.Token));
-                
-                var cdVolInfo = VolumeHelper.GetVolumeInfo(path);
-                var disk = new Disk
-                {
-                    Name = name,
-                    Path = path,
-                    Category = category,
-                    MediaType = MediaType.CDDisc,
-                    VolumeLabel = cdVolInfo.AudioLabel ?? "Audio CD",
-                    TotalFiles = stats.AudioTrackCount > 0 ? stats.AudioTrackCount : stats.FileCount,
-                    TotalSize = stats.TotalSize,
-                    DateAdded = DateTime.Now,
-                    Color = color,
-                    Notes = notes,
-                    VolumeSerialNumber = cdVolInfo.SerialHex,
-                    Cluster = cdVolInfo.ClusterSizeBytes
-                };
-                
-                // Update notes with track duration info
-                disk.Notes = $"{notes}{(string.IsNullOrEmpty(notes) ? "" : "\n")}Audio CD - {stats.AudioTrackCount} tracks, {FormatSize(stats.TotalSize)}";
-
-                await _scanner.SaveDiskAscAsync(disk);
-                await LoadDisksAsync();
-                UpdateStatusBar();
-                NoteActionComplete($"Scan Audio CD {disk.Name}", $"{stats.AudioTrackCount} tracks, {FormatSize(stats.TotalSize)}");
-            }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Error scanning CD: {ex.Message}");
-                ApplyVolumeHealthStateAfterScanFailure(ex);
-            }
-            finally
-            {
-                ((FrameworkElement)ScanOverlay).Visibility = Visibility.Collapsed;
-            }
-        }
 
         private void OnCancelScanClick(object sender, RoutedEventArgs e)
         {
@@ -740,111 +377,6 @@ namespace DiskCatalog.Views
                 ((Control)BtnCancelScan).IsEnabled = false;
                 ScanProgressText.Text = _loc["Msg_Cancelling"];
                 _currentScanner.Cancel();
-            }
-        }
-
-        private async void OnUpdateDiskClick(object sender, RoutedEventArgs e)
-        {
-            if (DiskListView.SelectedItem is Disk disk)
-            {
-                try
-                {
-                    var driveLetter = System.IO.Path.GetPathRoot(disk.Path)?.TrimEnd('\\') ?? "";
-                    var validationResult = _scanner.ValidateVolume(driveLetter);
-                    if (!validationResult.Success)
-                    {
-                        var title = string.IsNullOrWhiteSpace(validationResult.Message)
-                            ? "Drive not accessible"
-                            : validationResult.Message;
-                        var detail = !string.IsNullOrWhiteSpace(validationResult.Detail)
-                            ? validationResult.Detail
-                            : validationResult.Message;
-                        ApplyVolumeHealthState(disk, "ACCESSOWALNY", title);
-                        await ShowProfessionalErrorDialogAsync(title, detail ?? "Drive not accessible", "default.ico");
-                        NoteActionComplete($"Update Disk {disk.Name}", "Skipped (drive not accessible)");
-                        return;
-                    }
-
-                    ApplyVolumeHealthState(disk, "SPRAWDZONY POPRAWNIE", "");
-
-                    ((FrameworkElement)ScanOverlay).Visibility = Visibility.Visible;
-                    Interlocked.Exchange(ref _mainScanFileCount, 0L);
-                    _mainScanStopwatch.Restart();
-                    ((ProgressBar)ScanProgressBar).IsIndeterminate = true;
-                    // Pre-fill phase label so it's visible even before the first progress callback
-                    ScanPhaseText.Text = _loc["Scan_Counting"];
-
-                    // Create cancellation token for update scan
-                    Interlocked.Exchange(ref _mainScanFileCount, 0L);
-                    _mainScanStopwatch.Restart();
-                    var updateScanCts = new CancellationTokenSource();
-                    _ = Task.Run(() =>
-                    {
-                        long c = _scanner.CountFiles(disk.Path, updateScanCts.Token);
-                        if (c > 0) _scanStats.InjectValidatedMax(c);
-                        // Set MainScanMaxFileCount after injection (MaxFileCount now reflects the real count).
-                        DispatcherQueue.TryEnqueue(() => MainScanMaxFileCount = _scanStats.MaxFileCount);
-                    });
-
-                    var totalFilesExpected = 0L;
-                    var progress = new Progress<ScanProgress>(p =>
-                    {
-                        MainScanMaxFileCount = _scanStats.MaxFileCount;
-                        totalFilesExpected = (long)p.TotalFiles;
-                        Interlocked.Exchange(ref _mainScanFileCount, (long)p.FilesScanned);
-                        string? phase = null;
-                        if (p.TotalFiles <= 0)
-                        {
-                            phase = _loc["Scan_Counting"];
-                            ((ProgressBar)ScanProgressBar).IsIndeterminate = true;
-                            ScanProgressText.Text = _loc["Scan_CountingFiles"];
-                            ScanSpeedText.Text = "";
-                        }
-                        else
-                        {
-                            ((ProgressBar)ScanProgressBar).IsIndeterminate = false;
-                            ScanProgressBar.Minimum = 0;
-                            ScanProgressBar.Maximum = p.TotalFiles;
-                            ScanProgressBar.Value = p.FilesScanned;
-                            ScanProgressText.Text = $"{p.FilesScanned:N0} / {p.TotalFiles:N0}";
-                            if (_mainScanStopwatch.Elapsed.TotalSeconds > 0.5)
-                            {
-                                var fps = p.FilesScanned / _mainScanStopwatch.Elapsed.TotalSeconds;
-                                var remaining = p.TotalFiles - p.FilesScanned;
-                                var eta = fps > 0 ? TimeSpan.FromSeconds(remaining / fps) : TimeSpan.Zero;
-                                ScanSpeedText.Text = $"{fps:F0} /s | ETA: {eta.Minutes}m {eta.Seconds}s";
-                            }
-                        }
-                        UpdateScanText(p.CurrentFile, phase);
-                    });
-
-                    // Perform update in background thread
-                    var stats = await Task.Run(async () => await _scanner.UpdateDiskAsync(
-                        disk, progress, _scanCts.Token));
-                    ApplyVolumeHealthState(disk, "SPRAWDZONY POPRAWNIE", "");
-
-                    updateScanCts.Cancel();
-                    updateScanCts.Dispose();
-
-                    await LoadDisksAsync();
-
-                    // Reload current folder if viewing this disk
-                    if (_currentDisk?.Id == disk.Id)
-                        await LoadFilesAsync(disk.Id, _currentParentId);
-
-                    NoteActionComplete($"Update Disk {disk.Name}", $"{stats.FileCount} files");
-                }
-                catch (Exception ex)
-                {
-                    System.Diagnostics.Debug.WriteLine($"Error during update: {ex.Message}");
-                    await _logger.LogAppErrorAsync($"{LogCategory.Update} - Error updating disk", ex.Message);
-                    ApplyVolumeHealthStateAfterScanFailure(ex);
-                }
-                finally
-                {
-                    ((FrameworkElement)ScanOverlay).Visibility = Visibility.Collapsed;
-                    ScanPhaseText.Text = _loc["Scan_Working"];
-                }
             }
         }
 
@@ -870,8 +402,6 @@ namespace DiskCatalog.Views
                     
                     // Reload disk list
                     await LoadDisksAsync();
-                    
-                    NoteActionComplete($"Remove Disk {disk.Name}");
                 }
             }
         }

@@ -22,7 +22,6 @@ using Windows.Foundation.Collections;
 using Microsoft.Windows.AppLifecycle;
 using System.Diagnostics;
 using Microsoft.UI;
-using DiskCatalog.Components.MessageBox;
 using NAudio.Wave;
 using System.Net.Http;
 using Microsoft.UI.Text;
@@ -72,7 +71,7 @@ namespace DiskCatalog.Views
 
             if (scanDialog.ShouldScan)
             {
-                await ScanDiskAsync(disk.OriginalPath, disk.Name, disk.Category, disk.Notes, disk.Color, scanDialog.GenerateThumbnails, scanDialog.GenerateAudioPreviews, scanDialog.GenerateVideoThumbnails, disk.MediaType, scanDialog.SelectedQuality);
+                await RunDiskScanAsync(disk.OriginalPath, disk.Name, disk.Category, disk.Notes, disk.Color, scanDialog.GenerateThumbnails, scanDialog.GenerateAudioPreviews, scanDialog.GenerateVideoThumbnails, disk.MediaType, scanDialog.SelectedQuality);
             }
         }
 
@@ -87,14 +86,14 @@ namespace DiskCatalog.Views
                 // Small delay to let the window fully render
                 await Task.Delay(100);
 
-                bool licenseValid = await CheckLicenseAsync();
+                bool licenseValid = await ValidateLicenseOnStartupAsync();
                 if (!licenseValid)
                 {
                     Application.Current.Exit();
                     return;
                 }
 
-                await ShowSplashScreenAsync();
+                await ShowSplashDialog();
             }
         }
 

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 #nullable disable
 namespace DiskCatalog.Views
 {
-    public partial class MainWindow : global::Microsoft.UI.Xaml.Window, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public partial class MainWindow : global::Microsoft.UI.Xaml.Window
     {
         private async void OnGoToFileClick(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
@@ -167,6 +167,19 @@ namespace DiskCatalog.Views
                 _searchTotalResults = totalCount;
                 _searchTotalPages = (int)Math.Ceiling(totalCount / (double)SearchPageSize);
             }
+            else
+            {
+                // Quick search results are a single page: sort them in memory
+                Func<DiskCatalog.Models.SearchResult, object> key = column switch
+                {
+                    "Name" => r => r.File.FileName,
+                    "Disk" => r => r.DiskName,
+                    "Size" => r => r.File.Size,
+                    "Type" => r => r.File.Extension,
+                    _ => r => r.File.ModifiedDate
+                };
+                _searchResults = (_searchSortAscending ? _searchResults.OrderBy(key) : _searchResults.OrderByDescending(key)).ToList();
+            }
 
             UpdateSearchResultsView();
             UpdateSearchPaginationUI();
@@ -297,17 +310,6 @@ namespace DiskCatalog.Views
                     }
                     break;
             }
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2501")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///Views/MainWindow.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Application);
         }
 
         }

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using DiskCatalog.Database;
 using DiskCatalog.Models;
-using DiskCatalog.Scanner;
-using DiskCatalog.Thumbnails;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -15,7 +12,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
-using Valrilix.Templates.Dialogs;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
 using Windows.Storage.Pickers;
@@ -110,254 +106,6 @@ public sealed partial class MainWindow : Window
         {
             _searchCurrentPage = _searchTotalPages;
             await ExecuteSearchAsync(false);
-        }
-    }
-
-    private async void OnManageTagsClick(object sender, RoutedEventArgs e)
-    {
-        var allTags = await _db.GetAllTagsAsync();
-        var tagsList = new StackPanel { Spacing = 8 };
-
-        if (allTags.Count == 0)
-        {
-            tagsList.Children.Add(new TextBlock { Text = _loc["NoTagsFound"], Foreground = (Brush)Application.Current.Resources["SecondaryTextBrush"] });
-        }
-        else
-        {
-            foreach (var tag in allTags)
-            {
-                var row = new Grid();
-                row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-
-                var colorBadge = new Ellipse { Width = 16, Height = 16, Fill = new SolidColorBrush(Microsoft.UI.ColorHelper.FromArgb(255, tag.R, tag.G, tag.B)), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) };
-                Grid.SetColumn(colorBadge, 0);
-
-                var nameText = new TextBlock { Text = tag.Name, VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
-                Grid.SetColumn(nameText, 1);
-
-                var deleteBtn = new Button { Padding = new Thickness(4), MinWidth = 28, MinHeight = 28, Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0), VerticalAlignment = VerticalAlignment.Center };
-                var deleteIcon = new FontIcon { Glyph = "\uE74D", FontSize = 12, Foreground = (Brush)Application.Current.Resources["FluentErrorBrush"] };
-                deleteBtn.Content = deleteIcon;
-                deleteBtn.Tag = tag;
-                deleteBtn.Click += async (s, ev) =>
-                {
-                    if ((FeatherMessageBox.ShowDialog(this, _loc["DeleteTagConfirm"], _loc["Confirm"], FeatherMessageBoxButton.YesNo, FeatherMessageBoxIcon.Question) ?? FeatherMessageBoxResult.No) != FeatherMessageBoxResult.Yes) return;
-                    await _db.DeleteTagAsync(tag.Id);
-                    row.Visibility = Visibility.Collapsed;
-                    _statusText.Text = $"{_loc["TagDeleted"]}: {tag.Name}";
-                };
-                Grid.SetColumn(deleteBtn, 2);
-
-                row.Children.Add(colorBadge);
-                row.Children.Add(nameText);
-                row.Children.Add(deleteBtn);
-                tagsList.Children.Add(row);
-            }
-        }
-
-        var dialog = new ContentDialog
-        {
-            Title = _loc["ManageTags"],
-            Content = tagsList,
-            PrimaryButtonText = _loc["OK"],
-            DefaultButton = ContentDialogButton.Primary,
-            XamlRoot = this.Content.XamlRoot
-        };
-        await dialog.ShowAsync();
-    }
-
-    private async void OnAddTagToFileClick(object sender, RoutedEventArgs e)
-    {
-        if (_selectedFileEntry == null)
-        {
-            FeatherMessageBox.Show(this, _loc["NoFileSelected"], _loc["Error"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Warning);
-            return;
-        }
-
-        var allTags = await _db.GetAllTagsAsync();
-        var assignedTags = await _db.GetFileAssignedTagsAsync(_selectedFileEntry.Id);
-        var assignedTagIds = new HashSet<long>(assignedTags.Select(t => t.Id));
-
-        if (allTags.Count == 0)
-        {
-            FeatherMessageBox.Show(this, _loc["NoTagsCreatedInDb"], _loc["Warning"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Warning);
-            return;
-        }
-
-        NoteTag? selectedTag = null;
-
-        var panel = new StackPanel { Spacing = 16 };
-
-        var comboLabel = new TextBlock { Text = _loc["AddTagToFile"], Style = (Style)Application.Current.Resources["BodyStrongTextBlockStyle"] };
-        panel.Children.Add(comboLabel);
-
-        var combo = new ComboBox { MinWidth = 200 };
-        foreach (var tag in allTags)
-        {
-            var item = new ComboBoxItem { Content = tag.Name, Tag = tag, HorizontalContentAlignment = HorizontalAlignment.Stretch };
-            if (assignedTagIds.Contains(tag.Id))
-                item.IsEnabled = false;
-            combo.Items.Add(item);
-        }
-        combo.SelectionChanged += (s, ev) =>
-        {
-            selectedTag = combo.SelectedItem is ComboBoxItem { Tag: NoteTag t } ? t : null;
-        };
-        panel.Children.Add(combo);
-
-        var dialog = new ContentDialog
-        {
-            Title = _loc["AddTagToFile"],
-            Content = panel,
-            PrimaryButtonText = _loc["Add"],
-            CloseButtonText = _loc["Cancel"],
-            DefaultButton = ContentDialogButton.Primary,
-            XamlRoot = this.Content.XamlRoot
-        };
-
-        var result = await dialog.ShowAsync();
-        if (result != ContentDialogResult.Primary || selectedTag == null) return;
-
-        await _db.AssignTagToFileAsync(_selectedFileEntry.Id, selectedTag.Id);
-        await RefreshFileTagsAsync(_selectedFileId);
-        UpdateFileThumbnailUI(_selectedFileEntry);
-        _statusText.Text = $"{selectedTag.Name} - {_loc["TagsUpdated"]}";
-    }
-
-    private async void OnAddNoteClick(object sender, RoutedEventArgs e)
-    {
-        if (_selectedFileEntry == null)
-        {
-            FeatherMessageBox.Show(this, _loc["NoFileSelected"], _loc["Error"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Warning);
-            return;
-        }
-
-        var allTags = await _db.GetAllTagsAsync();
-        var assignedTags = await _db.GetFileAssignedTagsAsync(_selectedFileEntry.Id);
-        var assignedTagIds = new HashSet<long>(assignedTags.Select(t => t.Id));
-
-        if (allTags.Count == 0)
-        {
-            FeatherMessageBox.Show(this, _loc["NoTagsCreatedInDb"], _loc["Warning"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Warning);
-            return;
-        }
-
-        NoteTag? selectedTag = null;
-        TextBox? noteBox = null;
-
-        var panel = new StackPanel { Spacing = 16 };
-
-        var comboLabel = new TextBlock { Text = _loc["SelectTagForNote"], Style = (Style)Application.Current.Resources["BodyStrongTextBlockStyle"] };
-        panel.Children.Add(comboLabel);
-
-        var combo = new ComboBox { MinWidth = 200 };
-        foreach (var tag in allTags)
-        {
-            var item = new ComboBoxItem { Content = tag.Name, Tag = tag, HorizontalContentAlignment = HorizontalAlignment.Stretch };
-            if (assignedTagIds.Contains(tag.Id))
-                item.IsEnabled = false;
-            combo.Items.Add(item);
-        }
-        combo.SelectionChanged += (s, ev) =>
-        {
-            selectedTag = combo.SelectedItem is ComboBoxItem { Tag: NoteTag t } ? t : null;
-        };
-        panel.Children.Add(combo);
-
-        noteBox = new TextBox { PlaceholderText = _loc["NotePlaceholder"], AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = 100 };
-        panel.Children.Add(noteBox);
-
-        var dialog = new ContentDialog
-        {
-            Title = _loc["AddNoteTitle"],
-            Content = panel,
-            PrimaryButtonText = _loc["AddNote"],
-            CloseButtonText = _loc["Cancel"],
-            DefaultButton = ContentDialogButton.Primary,
-            XamlRoot = this.Content.XamlRoot
-        };
-
-        var result = await dialog.ShowAsync();
-        if (result != ContentDialogResult.Primary || string.IsNullOrWhiteSpace(noteBox?.Text) || selectedTag == null) return;
-
-        await _db.AddFileNoteAsync(_selectedFileEntry.Id, selectedTag.Id, noteBox.Text.Trim());
-        await RefreshFileTagsAsync(_selectedFileId);
-        UpdateFileThumbnailUI(_selectedFileEntry);
-        _statusText.Text = $"{selectedTag.Name} - {_loc["NoteSaved"]}";
-    }
-
-    private async void OnExportFolderClick(object sender, RoutedEventArgs e)
-    {
-        if (_selectedFileEntry == null)
-        {
-            FeatherMessageBox.Show(this, _loc["NoFileSelected"], _loc["Error"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Warning);
-            return;
-        }
-
-        var fileToExport = _selectedFileEntry;
-
-        if (!fileToExport.IsFolder && _currentDisk != null)
-        {
-            var filePath = System.IO.Path.Combine(_currentDisk.OriginalPath, fileToExport.Path);
-            if (System.IO.File.Exists(filePath))
-            {
-                var folderPicker = new FolderPicker();
-                folderPicker.FileTypeFilter.Add("*");
-                var hwnd = WinRT.Interop.WindowNative.GetWindowHandle(this);
-                WinRT.Interop.InitializeWithWindow.Initialize(folderPicker, hwnd);
-
-                var folder = await folderPicker.PickSingleFolderAsync();
-                if (folder != null)
-                {
-                    var destPath = System.IO.Path.Combine(folder.Path, fileToExport.FileName);
-                    System.IO.File.Copy(filePath, destPath, overwrite: true);
-                    FeatherMessageBox.Show(this, _loc["FolderExported"], _loc["Export"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Information);
-                }
-            }
-            else
-            {
-                FeatherMessageBox.Show(this, _loc["FileNotFoundOnDisk"], _loc["Error"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Error);
-            }
-        }
-        else
-        {
-            var diskOp = await _db.GetActiveDiskOperationAsync();
-            if (diskOp != null && !string.IsNullOrEmpty(fileToExport.ArchivePath) && !string.IsNullOrEmpty(fileToExport.InnerPath))
-            {
-                var extractResult = await diskOp.ExtractFromArchiveAsync(fileToExport.ArchivePath, fileToExport.InnerPath, fileToExport.FileName);
-                if (extractResult.Success != null)
-                {
-                    var folderPicker = new FolderPicker();
-                    folderPicker.FileTypeFilter.Add("*");
-                    var hwnd = WinRT.Interop.WindowNative.GetWindowHandle(this);
-                    WinRT.Interop.InitializeWithWindow.Initialize(folderPicker, hwnd);
-
-                    var folder = await folderPicker.PickSingleFolderAsync();
-                    if (folder != null)
-                    {
-                        try
-                        {
-                            var destPath = System.IO.Path.Combine(folder.Path, fileToExport.FileName);
-                            System.IO.File.Copy(extractResult.Success, destPath, overwrite: true);
-                            FeatherMessageBox.Show(this, _loc["FolderExported"], _loc["Export"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Information);
-                        }
-                        finally
-                        {
-                            try { System.IO.File.Delete(extractResult.Success); } catch { }
-                        }
-                    }
-                }
-                else
-                {
-                    FeatherMessageBox.Show(this, extractResult.Fail ?? _loc["ExtractFailed"], _loc["Error"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Error);
-                }
-            }
-            else
-            {
-                FeatherMessageBox.Show(this, _loc["ExtractFailed"], _loc["Error"], FeatherMessageBoxButton.OK, FeatherMessageBoxIcon.Warning);
-            }
         }
     }
 
@@ -504,6 +252,9 @@ public sealed partial class MainWindow : Window
 
     private void OnFileListContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs args)
     {
+        // A recycled row gets its own background back; re-mark the selected row
+        if (!args.InRecycleQueue)
+            DispatcherQueue.TryEnqueue(UpdateSelectedRowBackground);
     }
 
     private void OnFileRowPointerEntered(object sender, PointerRoutedEventArgs e)

@@ -1,5 +1,3 @@
-using CommunityToolkit.WinUI.UI.Controls;
-using DiskCatalog.Helpers;
 using DiskCatalog.Models;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -83,12 +81,12 @@ public sealed partial class MainWindow : Window
             {
                 if (addDiskDialog.IsAudioCd)
                 {
-                    await ScanAudioCdAsync(addDiskDialog.SelectedPath, addDiskDialog.DiskName, addDiskDialog.Category,
+                    await RunAudioCdScanAsync(addDiskDialog.SelectedPath, addDiskDialog.DiskName, addDiskDialog.Category,
                         addDiskDialog.Notes, addDiskDialog.SelectedColor, addDiskDialog.GenerateAudioPreviews);
                 }
                 else
                 {
-                    await ScanDiskAsync(addDiskDialog.SelectedPath, addDiskDialog.DiskName, addDiskDialog.Category,
+                    await RunDiskScanAsync(addDiskDialog.SelectedPath, addDiskDialog.DiskName, addDiskDialog.Category,
                         addDiskDialog.Notes, addDiskDialog.SelectedColor, addDiskDialog.GenerateThumbnails,
                         addDiskDialog.GenerateAudioPreviews, addDiskDialog.GenerateVideoThumbnails,
                         addDiskDialog.SelectedMediaType, addDiskDialog.SelectedQuality);

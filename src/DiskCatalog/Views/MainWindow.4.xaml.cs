@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Threading.Tasks;
 using DiskCatalog.Models;
-using DiskCatalog.Controls;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml.Media;
 using SkiaSharp;

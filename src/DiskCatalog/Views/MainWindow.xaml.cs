@@ -182,6 +182,8 @@ public sealed partial class MainWindow : Window
 
     private void OnThumbnailDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
     {
+        // Show the image in the list view, like "Go to file"
+        OnGoToMediaFileClick(sender, e);
     }
 
     private async void OnFolderDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
@@ -441,14 +443,14 @@ public sealed partial class MainWindow : Window
         FilePreviewPanel.Visibility = Visibility.Collapsed;
         ExportProgressPanel.Visibility = Visibility.Visible;
         ExportStatusIcon.Glyph = "\uE898"; // Upload icon
-        ExportStatusText.Text = $"Przygotowanie eksportu dysku {_currentDisk.DiskName}...";
+        ExportStatusText.Text = $"Przygotowanie eksportu dysku {_currentDisk.Name}...";
         ExportProgressBar.IsIndeterminate = true;
 
         try
         {
             // Get all files and folders
-            var allFiles = await _db.GetFilesAsync(_currentDisk.Id, null);
-            var allFolders = await _db.GetFoldersAsync(_currentDisk.Id);
+            var allFiles = await _db.GetAllFilesForDiskAsync(_currentDisk.Id, false);
+            var allFolders = allFiles.Where(f => f.IsFolder).ToList();
 
             if (allFiles.Count == 0)
             {
@@ -464,15 +466,13 @@ public sealed partial class MainWindow : Window
             // Build export data
             var exportData = new DiskExportData
             {
-                DiskName = _currentDisk.DiskName,
+                DiskName = _currentDisk.Name,
                 DiskPath = _currentDisk.OriginalPath,
                 VolumeSerial = _currentDisk.VolumeSerial,
                 TotalSize = _currentDisk.TotalSize,
-                FreeSpace = _currentDisk.FreeSpace,
-                FileSystem = _currentDisk.FileSystem,
                 TotalFiles = _currentDisk.TotalFiles,
                 TotalFolders = _currentDisk.TotalFolders,
-                Label = _currentDisk.Label,
+                Label = _currentDisk.VolumeLabel,
                 Notes = _currentDisk.Notes,
                 ExportDate = DateTime.Now,
                 Files = allFiles.Select(f => new FileExportData
@@ -480,18 +480,18 @@ public sealed partial class MainWindow : Window
                     FileName = f.FileName,
                     Extension = f.Extension,
                     Size = f.Size,
-                    Modified = f.Modified,
+                    Modified = f.ModifiedDate,
                     IsFolder = f.IsFolder,
                     Path = f.Path,
-                    RelativePath = f.RelativePath,
+                    RelativePath = f.Path,
                     Depth = f.Depth,
                     ParentId = f.ParentId
                 }).ToList(),
                 Folders = allFolders.Select(f => new FolderExportData
                 {
-                    FolderName = f.FolderName,
-                    ParentFolder = f.ParentFolder,
-                    BasePath = f.BasePath,
+                    FolderName = f.FileName,
+                    ParentFolder = f.ParentId,
+                    BasePath = f.Path,
                     FileCount = f.FileCount,
                     TotalSize = f.TotalSize
                 }).ToList()
@@ -504,7 +504,7 @@ public sealed partial class MainWindow : Window
 
             savePicker.FileTypeChoices.Add("Skompresowany eksport", new List<string> { ".dce" });
             savePicker.FileTypeChoices.Add("JSON (plik tekstowy)", new List<string> { ".json" });
-            savePicker.SuggestedFileName = $"{_currentDisk.DiskName}_export";
+            savePicker.SuggestedFileName = $"{_currentDisk.Name}_export";
 
             var file = await savePicker.PickSaveFileAsync();
             if (file != null)
@@ -537,7 +537,7 @@ public sealed partial class MainWindow : Window
 
                     await Task.Delay(2500);
                     ExportProgressPanel.Visibility = Visibility.Collapsed;
-                    ExportStatusIcon.Foreground = _theme.MenuIconBrush;
+                    ExportStatusIcon.ClearValue(IconElement.ForegroundProperty);
                     ExportProgressBar.IsIndeterminate = true;
                     ExportProgressBar.Visibility = Visibility.Visible;
                     FilePreviewPanel.Visibility = Visibility.Visible;
@@ -583,25 +583,6 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async void OnFindDuplicatesClick(object sender, RoutedEventArgs e)
-    {
-        var dialog = new Dialogs.DuplicateSearchDialog(_db)
-        {
-            XamlRoot = Content.XamlRoot
-        };
-
-        var result = await dialog.ShowAsync();
-        if (result == ContentDialogResult.Primary && dialog.HasResults)
-        {
-            // User clicked "Pokaż w widoku" - dialog closes with Primary result
-            var selectedFile = dialog.SelectedFile;
-            if (selectedFile != null)
-            {
-                OnNavigateToDuplicateFile(selectedFile.DiskId, selectedFile.FilePath);
-            }
-        }
-    }
-
     private async void OnNavigateToDuplicateFile(long diskId, string filePath)
     {
         // Find disk in list
@@ -637,50 +618,6 @@ public sealed partial class MainWindow : Window
             _currentParentId = null;
             await LoadFilesAsync(disk.Id, null);
         }
-    }
-
-    private async void OnCompareDisksClick(object sender, RoutedEventArgs e)
-    {
-        var dialog = new Dialogs.DiskComparisonDialog(_db)
-        {
-            XamlRoot = Content.XamlRoot
-        };
-        await dialog.ShowAsync();
-    }
-
-    private async void OnStatisticsClick(object sender, RoutedEventArgs e)
-    {
-        var dialog = new Dialogs.StatisticsDialog(_db)
-        {
-            XamlRoot = Content.XamlRoot
-        };
-        await dialog.ShowAsync();
-    }
-
-    private async void OnSettingsClick(object sender, RoutedEventArgs e)
-    {
-        var dialog = new Dialogs.SettingsDialog(_exe)
-        {
-            XamlRoot = Content.XamlRoot
-        };
-
-        var result = await dialog.ShowAsync();
-        if (result == ContentDialogResult.Primary)
-        {
-            // Settings saved - reload file type descriptions
-            await LoadFileTypeDescriptionsAsync();
-        }
-    }
-
-    private async void OnColorSettingsClick(object sender, RoutedEventArgs e)
-    {
-        var dialog = new Dialogs.ColorSettingsDialog(_theme)
-        {
-            XamlRoot = Content.XamlRoot
-        };
-
-        await dialog.ShowAsync();
-        // Theme is already saved by ColorSettingsDialog
     }
 
     private async void OnRefreshClick(object sender, RoutedEventArgs e)
@@ -1074,82 +1011,25 @@ public sealed partial class MainWindow : Window
         _appWindow?.Destroy();
     }
 
+    private async Task ShowMessageAsync(string title, string message)
+    {
+        var dialog = new ContentDialog
+        {
+            Title = title,
+            Content = message,
+            CloseButtonText = _loc["Btn_OK"],
+            XamlRoot = Content.XamlRoot
+        };
+        await dialog.ShowAsync();
+    }
+
     #endregion
 
     #region Window Events
 
-    private async void OnWindowClosing(AppWindow sender, AppWindowClosingEventArgs args)
-    {
-        // Stop player
-        _mediaPlayer?.Pause();
-        _mediaPlayer?.Dispose();
-        _mediaPlayer = null;
-        // Zatrzymanie odtwarzania i zwolnienie zasobów naudio
-        if (_waveOut != null)
-        {
-            _waveOut.Stop();
-            _waveOut.Dispose();
-            _waveOut = null;
-        }
-        if (_audioFile != null)
-        {
-            _audioFile.Dispose();
-            _audioFile = null;
-        }
-        // Stop the Ollama server
-        try
-        {
-            await Services.OllamaService.StopServerAsync().ConfigureAwait(false);
-            System.Diagnostics.Debug.WriteLine("OllamaService.StopServerAsync() completed.");
-        }
-        catch (Exception ex)
-        {
-            System.Diagnostics.Debug.WriteLine($"OllamaService.StopServerAsync() error: {ex.Message}");
-        }
-        // Kill Ollama
-        System.Diagnostics.Process.GetProcessesByName("ollama").ToList().ForEach(p => p.Kill());
-        System.Diagnostics.Process.GetProcessesByName("ollama-windows").ToList().ForEach(p => p.Kill());
-    }
     #endregion
 
     #region Advanced Search
-
-    private async void OnAdvancedSearchClick(object sender, RoutedEventArgs e)
-    {
-        // If already on Search tab, load the selected auto-search and go back
-        if (_currentNavTag == "Search" && _pendingAutoSearch != null)
-        {
-            var combo = FindName("AdvSearchCombo") as ComboBox;
-            if (combo != null)
-            {
-                combo.SelectedItem = _pendingAutoSearch;
-                await LoadAutoSearch(_pendingAutoSearch);
-            }
-            _pendingAutoSearch = null;
-            SyncActiveToNav();
-            // Go back to previous view
-            var prev = _searchPreviousNavTag;
-            NavigateToView(prev);
-            // Clear highlights and deactivate search tab
-            if (!string.IsNullOrEmpty(FindName("AdvSearchSelectedKeyword") as string))
-            {
-                _lastParsedKeywords = null;
-                _lastSearchMatch = null;
-                _lastSearchCase = false;
-                _lastAutoSearchQuery = null;
-                ResetHighlights();
-            }
-            SetSearchTabActive(false);
-            return;
-        }
-
-        _pendingAutoSearch = null;
-        _previousNavTag = _currentNavTag;
-        SetSearchTabActive(false);
-        NavigateToView("Search");
-        await LoadOllamaConfig();
-        CheckOllamaRunning();
-    }
 
     #endregion
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
+using DiskCatalog.Models;
 
 namespace DiskCatalog.Views;
 
@@ -198,6 +199,17 @@ public sealed partial class MainWindow : Window
     private Button BtnStatistics = new();
     private Button BtnDelete = new();
     private TextBlock ToolbarDiskHeader = new();
+    private DropDownButton BtnMore = new();
+    private MenuFlyoutItem MenuScanHistory = new();
+    private MenuFlyoutItem MenuColorSettings = new();
+    private MenuFlyoutItem MenuAbout = new();
+    private MenuFlyoutItem MenuExit = new();
+
+    // Export progress (OnExportClick), shown in the preview column in place of the preview.
+    private StackPanel ExportProgressPanel = new() { Spacing = 8, Padding = new Thickness(8), Visibility = Visibility.Collapsed };
+    private FontIcon ExportStatusIcon = new() { FontSize = 32 };
+    private TextBlock ExportStatusText = new() { TextWrapping = TextWrapping.Wrap };
+    private ProgressBar ExportProgressBar = new();
 
     // Builds the window layout: toolbar on top, disks / folder tree on the left,
     // folders & files (or search results) in the middle, preview on the right and
@@ -213,6 +225,7 @@ public sealed partial class MainWindow : Window
         main.Children.Add(At(CreateSidebar(), 0, 0));
         main.Children.Add(At(CreateContentArea(), 0, 1));
         main.Children.Add(At(new ScrollViewer { Content = CreatePreviewPanel() }, 0, 2));
+        main.Children.Add(At(Fill(ExportProgressPanel, ExportStatusIcon, ExportStatusText, ExportProgressBar), 0, 2));
 
         var root = new Grid();
         AddRows(root, GridLength.Auto, Star, GridLength.Auto);
@@ -225,16 +238,16 @@ public sealed partial class MainWindow : Window
 
     private FrameworkElement CreateToolbar()
     {
-        BtnAdd.Click += OnAddDiskClick;
-        BtnUpdate.Click += OnUpdateDiskClick;
+        BtnAdd.Click += AddDisk_Click;
+        BtnUpdate.Click += RescanMenu_Click;
         BtnExport.Click += OnExportClick;
-        BtnStatistics.Click += OnStatisticsClick;
-        BtnDelete.Click += OnRemoveDiskClick;
+        BtnStatistics.Click += DiskListView_DoubleTapped;
+        BtnDelete.Click += DeleteDisk_Click;
 
         BtnAdvancedSearch.Click += OnAdvancedSearchClick;
         BtnCompareDisks.Click += OnCompareDisksClick;
-        BtnFindDuplicates.Click += OnFindDuplicatesClick;
-        BtnManageTags.Click += OnManageTagsClick;
+        BtnFindDuplicates.Click += DuplicateFinder_Click;
+        BtnManageTags.Click += TagManage_Click;
         BtnRefresh.Click += OnRefreshClick;
 
         ViewModeList.Click += OnViewModeListClick;
@@ -245,16 +258,31 @@ public sealed partial class MainWindow : Window
         SearchBox.QuerySubmitted += OnSearchQuerySubmitted;
         SearchBox.TextChanged += OnSearchTextChanged;
 
-        BtnSettings.Click += OnSettingsClick;
-        BtnHelp.Click += OnHelpClick;
+        BtnSettings.Click += Settings_Click;
+        BtnHelp.Click += HelpNavLink_Click;
         BtnLanguage.Flyout = LanguageFlyout;
+        BtnMore.Flyout = Menu(MenuScanHistory, MenuColorSettings, MenuAbout, MenuExit);
+        MenuScanHistory.Click += OnScanHistoryClick;
+        MenuColorSettings.Click += OnColorSettingsClick;
+        MenuAbout.Click += MenuItem_About_Click;
+        MenuExit.Click += OnExitClick;
+
+        foreach (var (button, glyph) in new (ContentControl, string)[]
+        {
+            (BtnAdd, "\uE710"), (BtnUpdate, "\uE895"), (BtnExport, "\uEDE1"), (BtnStatistics, "\uE9D2"), (BtnDelete, "\uE74D"),
+            (BtnAdvancedSearch, "\uE721"), (BtnCompareDisks, "\uE8F4"), (BtnFindDuplicates, "\uE8C8"), (BtnManageTags, "\uE8EC"),
+            (BtnRefresh, "\uE72C"), (ViewModeList, "\uE8FD"), (ViewModeThumbnails, "\uE8B9"), (ViewModeAudio, "\uE8D6"),
+            (ViewModeVideo, "\uE714"), (BtnSettings, "\uE713"), (BtnHelp, "\uE897"), (EmptyStateAddButton, "\uE710"), (BtnStopAudio, "\uE71A")
+        })
+            button.Content = new FontIcon { Glyph = glyph };
+        PlayPauseIcon.Glyph = "\uE768";
 
         return Fill(new StackPanel { Orientation = Orientation.Horizontal, Spacing = 16, Padding = new Thickness(8) },
             ToolbarGroup(ToolbarDiskHeader, BtnAdd, BtnUpdate, BtnExport, BtnStatistics, BtnDelete),
             ToolbarGroup(ToolbarToolsHeader, BtnAdvancedSearch, BtnCompareDisks, BtnFindDuplicates, BtnManageTags, BtnRefresh),
             ToolbarGroup(ToolbarViewHeader, ViewModeList, ViewModeThumbnails, ViewModeAudio, ViewModeVideo),
             SearchBox,
-            ToolbarGroup(ToolbarSettingsHeader, BtnSettings, BtnHelp, BtnLanguage));
+            ToolbarGroup(ToolbarSettingsHeader, BtnSettings, BtnHelp, BtnLanguage, BtnMore));
     }
 
     private FrameworkElement CreateSidebar()
@@ -267,18 +295,16 @@ public sealed partial class MainWindow : Window
         DiskListView.ItemTemplate = CreateItemTemplate(
             "<Border Padding=\"8,4\"><ContentPresenter Content=\"{Binding}\"/></Border>");
         DiskListView.SelectionChanged += OnDiskSelectionChanged;
+        DiskListView.DoubleTapped += DiskListView_DoubleTapped;
         DiskListView.ContainerContentChanging += OnDiskListContainerContentChanging;
         AttachToItemRoots<Border>(DiskListView, border =>
         {
             border.RightTapped -= OnDiskItemRightTapped;
             border.RightTapped += OnDiskItemRightTapped;
-            border.ContextFlyout ??= Menu(
-                MenuItem("Rename", OnRenameDiskClick),
-                MenuItem("Edit", OnEditDiskClick),
-                MenuItem("Delete", OnDeleteDiskClick));
+            PresentIn((ContentPresenter)border.Child, CreateDiskRow);
         });
 
-        EmptyStateAddButton.Click += OnAddDiskClick;
+        EmptyStateAddButton.Click += AddDisk_Click;
         Fill(EmptyDiskStatePanel, EmptyDiskText, EmptyStateAddButton);
 
         FolderTreeView.Expanding += OnFolderTreeExpanding;
@@ -315,6 +341,16 @@ public sealed partial class MainWindow : Window
             FilterButton(FilterNetworkDrive, FilterNetworkText),
             FilterButton(FilterMemoryModule, FilterMemoryText),
             FilterButton(FilterOther, FilterOtherText));
+        // Tag: the filter OnMediaTypeFilterClick applies ("All" or a MediaType name)
+        foreach (var (button, filter) in new[]
+        {
+            (FilterAll, "All"), (FilterInternalHDD, nameof(MediaType.InternalHDD)), (FilterExternalHDD, nameof(MediaType.ExternalHDD)),
+            (FilterSSD, nameof(MediaType.SSD)), (FilterUSBPendrive, nameof(MediaType.USBPendrive)), (FilterSDCard, nameof(MediaType.SDCard)),
+            (FilterCDDisc, nameof(MediaType.CDDisc)), (FilterDVDDisc, nameof(MediaType.DVDDisc)), (FilterBluRayDisc, nameof(MediaType.BluRayDisc)),
+            (FilterSmartphone, nameof(MediaType.Smartphone)), (FilterNetworkDrive, nameof(MediaType.NetworkDrive)),
+            (FilterMemoryModule, nameof(MediaType.MemoryModule)), (FilterOther, nameof(MediaType.Other))
+        })
+            button.Tag = filter;
 
         ColumnHeadersBorder.Child = Fill(Horizontal(),
             SortButton(SortByName, SortByNameText, SortByNameIcon, OnSortByNameClick),
@@ -324,15 +360,19 @@ public sealed partial class MainWindow : Window
             SortButton(SortByDate, SortByDateText, SortByDateIcon, OnSortByDateClick));
 
         FoldersListView.DoubleTapped += OnFolderDoubleTapped;
+        FoldersListView.ItemTemplate = CreateItemTemplate(PlainItemMarkup);
+        AttachToItemRoots<Grid>(FoldersListView, root => PresentIn((ContentPresenter)root.Children[0], CreateFolderSummaryItem));
 
         FileListView.ItemTemplate = CreateItemTemplate(
-            "<Grid Background=\"Transparent\"><ContentPresenter Content=\"{Binding}\"/></Grid>");
+            "<ContentPresenter Content=\"{Binding}\"/>");
         FileListView.DoubleTapped += OnFileDoubleTapped;
         FileListView.RightTapped += OnFileRightTapped;
         FileListView.SelectionChanged += OnFileSelectionChanged;
+        FileListView.ContextFlyout = FileContextMenu;
         FileListView.ContainerContentChanging += OnFileListContainerContentChanging;
-        AttachToItemRoots<Grid>(FileListView, row =>
+        AttachToItemRoots<ContentPresenter>(FileListView, presenter =>
         {
+            var row = PresentIn(presenter, CreateFileRowItem);
             row.PointerEntered -= OnFileRowPointerEntered;
             row.PointerEntered += OnFileRowPointerEntered;
             row.PointerExited -= OnFileRowPointerExited;
@@ -340,17 +380,24 @@ public sealed partial class MainWindow : Window
         });
 
         ThumbnailsGridView.SelectionChanged += OnThumbnailSelectionChanged;
+        ThumbnailsGridView.ItemTemplate = CreateItemTemplate(PlainItemMarkup);
+        AttachToItemRoots<Grid>(ThumbnailsGridView, root => PresentIn((ContentPresenter)root.Children[0], CreateFileThumbnailItem));
         ThumbnailsGridView.DoubleTapped += OnThumbnailDoubleTapped;
         ThumbnailsGridView.RightTapped += OnMediaItemRightTapped;
+        ThumbnailsGridView.ContextFlyout = ThumbnailContextMenu;
 
         AudioListView.ItemTemplate = CreateItemTemplate(AudioItemMarkup);
         AudioListView.SelectionChanged += OnAudioSelectionChanged;
         AudioListView.DoubleTapped += OnAudioDoubleTapped;
         AudioListView.RightTapped += OnMediaItemRightTapped;
+        AudioListView.ContextFlyout = AudioContextMenu;
         AttachToItemRoots<Grid>(AudioListView, row => AttachPlayButton(row, OnPlayAudioItemClick));
 
         VideoGridView.SelectionChanged += OnVideoSelectionChanged;
+        VideoGridView.ItemTemplate = CreateItemTemplate(PlainItemMarkup);
+        AttachToItemRoots<Grid>(VideoGridView, root => PresentIn((ContentPresenter)root.Children[0], CreateFileThumbnailItem));
         VideoGridView.RightTapped += OnMediaItemRightTapped;
+        VideoGridView.ContextFlyout = VideoContextMenu;
 
         Fill(NoMediaMessage, NoMediaIcon, NoMediaText);
         Fill(EmptyFileState, SelectDiskText);
@@ -489,9 +536,9 @@ public sealed partial class MainWindow : Window
         ThumbnailContextMenu.Items.Add(ThumbnailCtxGoToFile);
         ThumbnailContextMenu.Items.Add(ThumbnailCtxCopyPath);
 
-        CtxAddTag.Click += OnAddTagToFileClick;
-        CtxAddNote.Click += OnAddNoteClick;
-        CtxExportFolder.Click += OnExportFolderClick;
+        CtxAddTag.Click += MenuItem_FileTags_Click;
+        CtxAddNote.Click += MenuItem_FolderNote_Click;
+        CtxExportFolder.Click += FileContextMenu_Export_Click;
         CtxCopyPath.Click += OnCopyPathClick;
         FileContextMenu.Items.Add(CtxAddTag);
         FileContextMenu.Items.Add(CtxAddNote);
@@ -539,6 +586,42 @@ public sealed partial class MainWindow : Window
 
         button.Click -= click;
         button.Click += click;
+        button.Tag = row.DataContext is SearchResult result ? result.File : row.DataContext;
+    }
+
+    // Puts the element of an item factory (MainWindow.3) into the template's ContentPresenter,
+    // once per realized (and later recycled) item root; the element fills itself from its DataContext.
+    private static T PresentIn<T>(ContentPresenter presenter, Func<T> create) where T : FrameworkElement
+    {
+        if (presenter.Content is not T element)
+            presenter.Content = element = create();
+        return element;
+    }
+
+    // A disk row: the item factory's row, named for UpdateDiskItemBackgrounds, with its menu
+    // (the items carry the disk in Tag) pointed at the disk handlers.
+    private Border CreateDiskRow()
+    {
+        var row = CreateDiskItem();
+        row.Name = "DiskItemBorder";
+        var menu = (MenuFlyout)row.ContextFlyout;
+        var items = menu.Items.OfType<MenuFlyoutItem>().ToArray();
+        items[0].Click += OnRenameDiskClick;
+        items[1].Click += OnEditDiskClick;
+        items[2].Click += OnDeleteDiskClick;
+        var export = MenuItem("", OnExportCatalogClick);
+        var history = MenuItem("", OnScanHistoryClick);
+        menu.Items.Add(export);
+        menu.Items.Add(history);
+        menu.Opening += (_, _) =>
+        {
+            items[0].Text = _loc["Menu_Rename"];
+            items[1].Text = _loc["Menu_Edit"];
+            items[2].Text = _loc["Menu_Delete"];
+            export.Text = _loc["Menu_ExportCatalog"];
+            history.Text = _loc["Menu_ScanHistory"];
+        };
+        return row;
     }
 
     private static MenuFlyout Menu(params MenuFlyoutItemBase[] items)
