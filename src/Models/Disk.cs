@@ -108,7 +108,7 @@ public class Disk
     /// </summary>
     public string MediaTypeDisplayName => MediaTypeHelper.GetDisplayName(MediaType);
 
-    private static string FormatSize(long bytes)
+    internal static string FormatSize(long bytes)
     {
         string[] sizes = ["B", "KB", "MB", "GB", "TB"];
         int order = 0;

@@ -18,7 +18,7 @@ public class ExtensionStats
     public string Extension { get; set; } = string.Empty;
     public int FileCount { get; set; }
     public long TotalSize { get; set; }
-    public string FormattedSize => SizeFormatter.Format(TotalSize);
+    public string FormattedSize => Disk.FormatSize(TotalSize);
 }
 
 public class FolderStats
@@ -27,7 +27,7 @@ public class FolderStats
     public string Name { get; set; } = string.Empty;
     public int FileCount { get; set; }
     public long TotalSize { get; set; }
-    public string FormattedSize => SizeFormatter.Format(TotalSize);
+    public string FormattedSize => Disk.FormatSize(TotalSize);
 }
 
 public class TypeStats

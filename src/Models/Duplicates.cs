@@ -11,8 +11,8 @@ public class DuplicateGroup
 
     public int Count => Files.Count;
     public long WastedSpace => Size * Math.Max(Count - 1, 0);
-    public string FormattedSize => SizeFormatter.Format(Size);
-    public string FormattedWastedSpace => SizeFormatter.Format(WastedSpace);
+    public string FormattedSize => Disk.FormatSize(Size);
+    public string FormattedWastedSpace => Disk.FormatSize(WastedSpace);
 
     // Display texts, set by DuplicatesDialog from LocalizationService
     public string CopiesDisplay { get; set; } = string.Empty;
