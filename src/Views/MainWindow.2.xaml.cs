@@ -441,6 +441,7 @@ public sealed partial class MainWindow : Window
             {
                 // Disk root node (entry.Id == 0)
                 _currentParentId = null;
+                _breadcrumbPath.Clear();
                 await LoadFilesAsync(disk.Id, null);
                 UpdateBreadcrumb();
             }

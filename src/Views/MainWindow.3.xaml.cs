@@ -42,7 +42,7 @@ namespace DiskCatalog.Views
             {
                 if (e.NewValue is FileEntry entry)
                 {
-                    thumbnail.Source = ToImageSource(entry.ThumbnailPath);
+                    thumbnail.Source = ToImageSource(entry.DisplayImagePath);
                     fileName.Text = entry.FileName;
                 }
             };

@@ -88,6 +88,7 @@ public sealed partial class MainWindow : Window
 
         // Decide target: if a folder is selected in list, export its subtree; otherwise export the current folder.
         var selected = FileListView.SelectedItem as FileEntry;
+        if (selected?.IsParentNavigation == true) selected = null; // ".." stands for the current folder
         long? targetFolderId = selected?.IsFolder == true ? selected.Id : _currentParentId;
         string targetPath = selected?.IsFolder == true ? selected.Path : "";
 

@@ -304,6 +304,8 @@ namespace DiskCatalog.Views
 
             // Update breadcrumb if there are items
             UpdateBreadcrumb();
+            UpdateFileListHeaders();
+            SearchResultsHeader.Text = _loc["Search_Results"];
         }
 
         private void PopulateLanguageMenu()

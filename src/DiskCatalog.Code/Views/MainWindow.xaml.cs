@@ -69,7 +69,11 @@ namespace DiskCatalog.Views
             };
             await scanDialog.ShowAsync();
 
-            if (scanDialog.ShouldScan)
+            if (scanDialog.ShouldScan && AudioCdService.IsAudioCd(disk.OriginalPath))
+            {
+                await RunAudioCdScanAsync(disk.OriginalPath, disk.Name, disk.Category, disk.Notes, disk.Color, scanDialog.GenerateAudioPreviews);
+            }
+            else if (scanDialog.ShouldScan)
             {
                 await RunDiskScanAsync(disk.OriginalPath, disk.Name, disk.Category, disk.Notes, disk.Color, scanDialog.GenerateThumbnails, scanDialog.GenerateAudioPreviews, scanDialog.GenerateVideoThumbnails, disk.MediaType, scanDialog.SelectedQuality);
             }

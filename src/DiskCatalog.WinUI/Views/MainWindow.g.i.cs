@@ -11,7 +11,7 @@ namespace DiskCatalog.Views
     {
         private async void OnGoToFileClick(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            if (SearchResultsListView.SelectedItem is DiskCatalog.Models.SearchResult result)
+            if ((_selectedSearchResult ?? SearchResultsListView.SelectedItem) is DiskCatalog.Models.SearchResult result)
             {
                 // Find the disk
                 var disk = _allDisks.FirstOrDefault(d => d.Id == result.File.DiskId);
@@ -55,7 +55,7 @@ namespace DiskCatalog.Views
 
         private void OnCopySearchResultPathClick(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            if (SearchResultsListView.SelectedItem is DiskCatalog.Models.SearchResult result)
+            if ((_selectedSearchResult ?? SearchResultsListView.SelectedItem) is DiskCatalog.Models.SearchResult result)
             {
                 var disk = _allDisks.FirstOrDefault(d => d.Id == result.File.DiskId);
                 string fullPath = System.IO.Path.Combine(

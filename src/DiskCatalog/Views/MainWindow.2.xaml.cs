@@ -194,6 +194,14 @@ public sealed partial class MainWindow : Window
         if (FileListView.ItemsSource is List<FileEntry> files)
         {
             var sorted = SortFileList(files);
+            var parentRow = sorted.FindIndex(f => f.IsParentNavigation);
+            if (parentRow > 0)
+            {
+                // The ".." row stays on top
+                sorted.Insert(0, sorted[parentRow]);
+                sorted.RemoveAt(parentRow + 1);
+                for (int i = 0; i < sorted.Count; i++) sorted[i].RowIndex = i;
+            }
             FileListView.ItemsSource = sorted;
         }
     }
@@ -359,6 +367,7 @@ public sealed partial class MainWindow : Window
             if (dataItem is SearchResult result)
             {
                 SearchResultsListView.SelectedItem = result;
+                _selectedSearchResult = result;
             }
         }
     }

@@ -272,7 +272,8 @@ public sealed partial class MainWindow : Window
             (BtnAdd, "\uE710"), (BtnUpdate, "\uE895"), (BtnExport, "\uEDE1"), (BtnStatistics, "\uE9D2"), (BtnDelete, "\uE74D"),
             (BtnAdvancedSearch, "\uE721"), (BtnCompareDisks, "\uE8F4"), (BtnFindDuplicates, "\uE8C8"), (BtnManageTags, "\uE8EC"),
             (BtnRefresh, "\uE72C"), (ViewModeList, "\uE8FD"), (ViewModeThumbnails, "\uE8B9"), (ViewModeAudio, "\uE8D6"),
-            (ViewModeVideo, "\uE714"), (BtnSettings, "\uE713"), (BtnHelp, "\uE897"), (EmptyStateAddButton, "\uE710"), (BtnStopAudio, "\uE71A")
+            (ViewModeVideo, "\uE714"), (BtnSettings, "\uE713"), (BtnHelp, "\uE897"), (EmptyStateAddButton, "\uE710"), (BtnStopAudio, "\uE71A"),
+            (BtnSearchFirstPage, "\uE892"), (BtnSearchPrevPage, "\uE76B"), (BtnSearchNextPage, "\uE76C"), (BtnSearchLastPage, "\uE893")
         })
             button.Content = new FontIcon { Glyph = glyph };
         PlayPauseIcon.Glyph = "\uE768";
@@ -411,11 +412,13 @@ public sealed partial class MainWindow : Window
         views.Children.Add(Span(At(VideoGridView, 0), 2));
         views.Children.Add(Span(At(NoMediaMessage, 0), 2));
         views.Children.Add(Span(At(EmptyFileState, 0), 2));
+        foreach (var mediaView in new FrameworkElement[] { ThumbnailsGridView, AudioListView, VideoGridView })
+            Span(At(mediaView, 1), 1); // under the folders shown above them, not over them
 
         var content = new Grid();
         AddRows(content, GridLength.Auto, GridLength.Auto, GridLength.Auto, Star);
         content.Children.Add(At(BreadcrumbPanel, 0));
-        content.Children.Add(At(MediaTypeFilterPanel, 1));
+        content.Children.Add(At(new ScrollViewer { Content = MediaTypeFilterPanel, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, HorizontalScrollMode = ScrollMode.Enabled, VerticalScrollMode = ScrollMode.Disabled }, 1));
         content.Children.Add(At(ColumnHeadersBorder, 2));
         content.Children.Add(At(views, 3));
         content.Children.Add(Span(At(CreateSearchResultsPanel(), 1), 3));
@@ -455,6 +458,7 @@ public sealed partial class MainWindow : Window
         SearchAudioListView.DoubleTapped += OnSearchAudioDoubleTapped;
         SearchAudioListView.SelectionChanged += OnSearchAudioSelectionChanged;
         AttachToItemRoots<Grid>(SearchAudioListView, row => AttachPlayButton(row, OnPlaySearchAudioClick));
+        AttachToItemRoots<Grid>(SearchAudioListView, AttachSearchItemMenu);
 
         SearchVideoGridView.ItemTemplate = CreateItemTemplate(PlainItemMarkup);
         SearchVideoGridView.RightTapped += OnSearchResultRightTapped;
@@ -472,6 +476,7 @@ public sealed partial class MainWindow : Window
             BtnSearchFirstPage, BtnSearchPrevPage, SearchCurrentPageText, BtnSearchNextPage, BtnSearchLastPage);
 
         AddRows(SearchResultsPanel, GridLength.Auto, GridLength.Auto, Star, GridLength.Auto);
+        SearchResultsPanel.Background = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources["ApplicationPageBackgroundThemeBrush"];
         SearchResultsPanel.Children.Add(At(header, 0));
         SearchResultsPanel.Children.Add(At(SearchColumnHeadersBorder, 1));
         SearchResultsPanel.Children.Add(At(SearchResultsListView, 2));
@@ -586,7 +591,15 @@ public sealed partial class MainWindow : Window
 
         button.Click -= click;
         button.Click += click;
-        button.Tag = row.DataContext is SearchResult result ? result.File : row.DataContext;
+        row.DataContextChanged -= OnPlayRowDataContextChanged;
+        row.DataContextChanged += OnPlayRowDataContextChanged;
+    }
+
+    // The play button of an audio row carries the row's file in Tag (OnPlayAudioItemClick, OnPlaySearchAudioClick).
+    private static void OnPlayRowDataContextChanged(FrameworkElement row, DataContextChangedEventArgs args)
+    {
+        if (((Grid)row).Children.OfType<Button>().FirstOrDefault() is { } button)
+            button.Tag = args.NewValue is SearchResult result ? result.File : args.NewValue;
     }
 
     // Puts the element of an item factory (MainWindow.3) into the template's ContentPresenter,

@@ -443,7 +443,7 @@ public sealed partial class MainWindow
 
     private void OnPlayAudioClick(object sender, RoutedEventArgs e)
     {
-        if (FileListView.SelectedItem is Models.FileEntry file && file.HasAudioPreview)
+        if (_selectedFile is Models.FileEntry file && file.HasAudioPreview)
         {
             if (_isPlaying)
             {

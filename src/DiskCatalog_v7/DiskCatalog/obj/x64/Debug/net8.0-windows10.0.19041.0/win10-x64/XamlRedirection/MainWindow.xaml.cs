@@ -51,6 +51,7 @@ namespace DiskCatalog.Views {
             {
                 // Run scan
                 var result = await scanner.ScanAudioCdAsync(path, name, category, notes, color, generateAudioPreviews);
+                _currentScanner = null; // the scan is over: closing the window needs no warning now
 
                 // Handle result
                 if (result.Success)
@@ -177,6 +178,7 @@ namespace DiskCatalog.Views {
             {
                 // Run scan
                 var result = await scanner.ScanAsync(path, name, category, notes, color, generateThumbnails, generateAudioPreviews, generateVideoThumbnails, mediaType, thumbnailQuality);
+                _currentScanner = null; // the scan is over: closing the window needs no warning now
 
                 // Handle result
                 if (result.Success)
