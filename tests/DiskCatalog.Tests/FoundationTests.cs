@@ -33,6 +33,22 @@ public class FoundationTests
     }
 
     [Fact]
+    public void GetArrayReadsTheHelpStepsOfTheCurrentLanguage()
+    {
+        using var temp = new TempFolder();
+        var loc = new LocalizationService(new SettingsService(temp.Path));
+        var polish = loc.GetArray("Help.AddDisk.Steps");
+
+        loc.CurrentLanguage = "en";
+        var english = loc.GetArray("Help.AddDisk.Steps");
+
+        Assert.NotEmpty(english);
+        Assert.Equal(polish.Length, english.Length);
+        Assert.NotEqual(polish, english);
+        Assert.Empty(loc.GetArray("AppTitle"));
+    }
+
+    [Fact]
     public void SettingsSavedByOneServiceAreReadByANewOneAndPickTheStartLanguage()
     {
         using var temp = new TempFolder();
