@@ -22,7 +22,6 @@ using Windows.Foundation.Collections;
 using Microsoft.Windows.AppLifecycle;
 using System.Diagnostics;
 using Microsoft.UI;
-using NAudio.Wave;
 using System.Net.Http;
 using Microsoft.UI.Text;
 using Application = Microsoft.UI.Xaml.Application;

@@ -16,7 +16,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using NAudio.Wave;
 using Windows.Media.Core;
 using Windows.Media.Playback;
 using WinRT.Interop;
