@@ -24,6 +24,9 @@ public sealed partial class MainWindow : Window
     /// </summary>
     private async Task<bool> ValidateLicenseOnStartupAsync()
     {
+        // Bez XamlRoot nie da się pokazać dialogu licencji: wtedy decyduje sam stan licencji
+        if (Content?.XamlRoot == null && !App.GetService<LicenseService>().IsDatabaseAccessAllowed())
+            return false;
         if (Content?.XamlRoot == null)
             return true;
 
