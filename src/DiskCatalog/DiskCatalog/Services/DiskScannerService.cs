@@ -544,16 +544,19 @@ public class DiskScannerService
         Dictionary<string, (long size, DateTime? modifiedDate)> before,
         Dictionary<string, (long size, DateTime? modifiedDate)> after)
     {
+        static ScanChange Change(string type, string path, long size) =>
+            new() { ChangeType = type, FilePath = path, FileName = Path.GetFileName(path), FileSize = size };
+
         var changes = new List<ScanChange>();
         foreach (var (path, file) in after)
         {
             if (!before.TryGetValue(path, out var old))
-                changes.Add(new ScanChange { ChangeType = ScanChange.Added, FilePath = path, FileName = Path.GetFileName(path), FileSize = file.size });
+                changes.Add(Change(ScanChange.Added, path, file.size));
             else if (old != file)
-                changes.Add(new ScanChange { ChangeType = ScanChange.Modified, FilePath = path, FileName = Path.GetFileName(path), FileSize = file.size });
+                changes.Add(Change(ScanChange.Modified, path, file.size));
         }
         foreach (var (path, file) in before.Where(f => !after.ContainsKey(f.Key)))
-            changes.Add(new ScanChange { ChangeType = ScanChange.Removed, FilePath = path, FileName = Path.GetFileName(path), FileSize = file.size });
+            changes.Add(Change(ScanChange.Removed, path, file.size));
         return changes;
     }
 
