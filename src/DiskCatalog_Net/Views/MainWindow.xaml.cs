@@ -405,6 +405,7 @@ public sealed partial class MainWindow : Window
 
         var views = new Grid();
         AddRows(views, GridLength.Auto, Star);
+        views.SizeChanged += (_, e) => FoldersListView.MaxHeight = e.NewSize.Height / 3; // folders above a media view scroll in a third, the media grid keeps the rest
         views.Children.Add(At(FoldersListView, 0));
         views.Children.Add(At(FileListView, 1));
         views.Children.Add(Span(At(ThumbnailsGridView, 0), 2));
