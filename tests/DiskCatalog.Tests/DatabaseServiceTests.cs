@@ -125,6 +125,18 @@ public sealed class DatabaseServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task DuplicatesDateToTakesInItsWholeDay()
+    {
+        var day = new DateTime(2022, 5, 1);
+        await CatalogBuilder.AddDiskAsync(_db, "A", ("song.mp3", 700, day.AddHours(10)));
+        await CatalogBuilder.AddDiskAsync(_db, "B", ("song.mp3", 700, day.AddHours(23)));
+
+        // the date picker may carry a time of day: both bounds are whole days
+        Assert.Single(await _db.FindDuplicatesWithFiltersAsync(new DuplicateSearchFilters { DateFrom = day.AddHours(12), DateTo = day }));
+        Assert.Empty(await _db.FindDuplicatesWithFiltersAsync(new DuplicateSearchFilters { DateTo = day.AddDays(-1) }));
+    }
+
+    [Fact]
     public async Task StatisticsOfADiskListLargestFilesFoldersExtensionsTypesAndDates()
     {
         var diskId = await AddPhotosAsync();

@@ -1094,7 +1094,7 @@ namespace DiskCatalog.Services
 
             if (filters.DateTo.HasValue)
             {
-                whereConditions.Add("f.modified_date <= @dateTo");
+                whereConditions.Add("f.modified_date < @dateTo");
             }
 
             if (!string.IsNullOrEmpty(filters.FileType))
@@ -1133,9 +1133,9 @@ namespace DiskCatalog.Services
             if (filters.MaxSize.HasValue)
                 cmd.Parameters.AddWithValue("@maxSize", filters.MaxSize.Value);
             if (filters.DateFrom.HasValue)
-                cmd.Parameters.AddWithValue("@dateFrom", filters.DateFrom.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+                cmd.Parameters.AddWithValue("@dateFrom", filters.DateFrom.Value.Date.ToString("O"));
             if (filters.DateTo.HasValue)
-                cmd.Parameters.AddWithValue("@dateTo", filters.DateTo.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+                cmd.Parameters.AddWithValue("@dateTo", filters.DateTo.Value.Date.AddDays(1).ToString("O")); // modified_date is stored with "O"; "date to" takes in its whole day
 
             var duplicateCandidates = new List<(string filename, long size)>();
 
