@@ -847,6 +847,7 @@ public class DiskScannerService
             disk.TotalSize = totalSize;
             disk.ScanDurationSeconds = (int)stopwatch.Elapsed.TotalSeconds;
             await _db.UpdateDiskAsync(disk);
+            await _db.SaveScanHistoryAsync(diskId, disk.TotalFiles, disk.TotalFolders, disk.TotalSize, disk.ScanDurationSeconds);
 
             await _db.VacuumAsync();
 
