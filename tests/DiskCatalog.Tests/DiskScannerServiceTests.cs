@@ -123,6 +123,13 @@ public sealed class DiskScannerServiceTests : IDisposable
         Assert.Empty(await _db.GetScanChangesAsync(history[1].Id));
         var changes = (await _db.GetScanChangesAsync(history[0].Id)).Select(c => (c.ChangeType, c.FileName)).OrderBy(c => c.FileName);
         Assert.Equal([(ScanChange.Modified, "changed.txt"), (ScanChange.Removed, "gone.txt"), (ScanChange.Added, "new.txt")], changes);
+
+        // A rescan that does not finish keeps the catalogue of the last one
+        scanner.ProgressChanged += _ => scanner.Cancel();
+        Assert.True((await scanner.ScanAsync(_disk.Path, "Disk1")).WasCancelled);
+        Assert.Equal(3, (await _db.GetDiskByNameAsync("Disk1"))!.TotalFiles);
+        Assert.Equal(["changed.txt", "new.txt", "same.txt", "sub"], (await _db.GetAllFilesForDiskAsync(disk.Id, false)).Select(f => f.FileName).Order());
+        Assert.Equal(2, (await _db.GetScanHistoryAsync(disk.Id)).Count);
     }
 
     [Fact]

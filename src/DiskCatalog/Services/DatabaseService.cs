@@ -813,13 +813,26 @@ namespace DiskCatalog.Services
             }
         }
 
-        public async Task DeleteFilesForDiskAsync(long diskId)
+        public async Task DeleteFilesForDiskAsync(long diskId, long afterFileId = 0, long upToFileId = long.MaxValue)
         {
             var conn = GetConnection();
             await using var cmd = conn.CreateCommand();
-            cmd.CommandText = "DELETE FROM files WHERE disk_id = @disk_id";
+            cmd.CommandText = "DELETE FROM files WHERE disk_id = @disk_id AND id > @after_id AND id <= @up_to_id";
             cmd.Parameters.AddWithValue("@disk_id", diskId);
+            cmd.Parameters.AddWithValue("@after_id", afterFileId);
+            cmd.Parameters.AddWithValue("@up_to_id", upToFileId);
             await cmd.ExecuteNonQueryAsync();
+        }
+
+        /// <summary>
+        /// Największe id w tabeli plików: pliki dodane później mają większe.
+        /// </summary>
+        public async Task<long> GetMaxFileIdAsync()
+        {
+            var conn = GetConnection();
+            await using var cmd = conn.CreateCommand();
+            cmd.CommandText = "SELECT IFNULL(MAX(id), 0) FROM files";
+            return Convert.ToInt64(await cmd.ExecuteScalarAsync());
         }
 
         /// <summary>

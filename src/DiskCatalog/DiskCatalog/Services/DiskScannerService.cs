@@ -92,6 +92,8 @@ public class DiskScannerService
         var progress = new ScanProgress();
         var errors = new List<string>();
         bool isNewDisk = false;
+        Disk? existingDisk = null;
+        long previousMaxFileId = 0;
 
         try
         {
@@ -99,7 +101,7 @@ public class DiskScannerService
             var (volumeLabel, volumeSerial) = GetVolumeInfo(path);
 
             // Sprawdź czy dysk już istnieje
-            var existingDisk = await _db.GetDiskByNameAsync(diskName);
+            existingDisk = await _db.GetDiskByNameAsync(diskName);
             isNewDisk = existingDisk == null;
 
             // Pliki z poprzedniego skanu - do historii zmian
@@ -107,8 +109,8 @@ public class DiskScannerService
 
             if (existingDisk != null)
             {
-                // Usuń stare dane
-                await _db.DeleteFilesForDiskAsync(existingDisk.Id);
+                // Stare dane zostają do udanego końca skanu (usuwane niżej)
+                previousMaxFileId = await _db.GetMaxFileIdAsync();
             }
 
             // Zapisz dysk
@@ -288,6 +290,13 @@ public class DiskScannerService
                 progress.IsGeneratingVideoThumbnails = false;
             }
 
+            // Usuń stare dane (dopiero po udanym skanie)
+            if (existingDisk != null)
+            {
+                await _db.DeleteFilesForDiskAsync(existingDisk.Id, upToFileId: previousMaxFileId);
+                _currentScanDiskId = null;
+            }
+
             // Update disk statistics
             disk.TotalFiles = progress.FilesScanned;
             disk.TotalFolders = progress.FoldersScanned;
@@ -323,12 +332,15 @@ public class DiskScannerService
             result.WasCancelled = true;
             result.ErrorMessage = "Scan cancelled";
 
-            // Wyczyść niekompletny dysk przy anulowaniu
+            // Wyczyść niekompletny dysk przy anulowaniu (przy ponownym skanie zostaje poprzedni)
             if (_currentScanDiskId.HasValue)
             {
                 try
                 {
-                    await _db.DeleteDiskAsync(_currentScanDiskId.Value);
+                    if (isNewDisk)
+                        await _db.DeleteDiskAsync(_currentScanDiskId.Value);
+                    else
+                        await RestorePreviousScanAsync(existingDisk!, previousMaxFileId);
                 }
                 catch { }
             }
@@ -347,6 +359,14 @@ public class DiskScannerService
                 }
                 catch { }
             }
+            else if (_currentScanDiskId.HasValue)
+            {
+                try
+                {
+                    await RestorePreviousScanAsync(existingDisk!, previousMaxFileId);
+                }
+                catch { }
+            }
         }
         finally
         {
@@ -354,6 +374,15 @@ public class DiskScannerService
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// Po nieudanym ponownym skanie usuwa nowe pliki i przywraca dysk z poprzedniego skanu.
+    /// </summary>
+    private async Task RestorePreviousScanAsync(Disk existingDisk, long previousMaxFileId)
+    {
+        await _db.DeleteFilesForDiskAsync(existingDisk.Id, afterFileId: previousMaxFileId);
+        await _db.UpdateDiskAsync(existingDisk);
     }
 
     private (int fileCount, long totalSize) ScanDirectory(
@@ -710,6 +739,8 @@ public class DiskScannerService
         var stopwatch = Stopwatch.StartNew();
         var progress = new ScanProgress();
         bool isNewDisk = false;
+        Disk? existingDisk = null;
+        long previousMaxFileId = 0;
 
         try
         {
@@ -723,12 +754,12 @@ public class DiskScannerService
             }
 
             // Check if disk already exists
-            var existingDisk = await _db.GetDiskByNameAsync(diskName);
+            existingDisk = await _db.GetDiskByNameAsync(diskName);
             isNewDisk = existingDisk == null;
 
             if (existingDisk != null)
             {
-                await _db.DeleteFilesForDiskAsync(existingDisk.Id);
+                previousMaxFileId = await _db.GetMaxFileIdAsync();
             }
 
             // Create disk entry
@@ -841,6 +872,12 @@ public class DiskScannerService
                 progress.IsGeneratingAudioPreviews = false;
             }
 
+            if (existingDisk != null)
+            {
+                await _db.DeleteFilesForDiskAsync(existingDisk.Id, upToFileId: previousMaxFileId);
+                _currentScanDiskId = null;
+            }
+
             // Update disk statistics
             disk.TotalFiles = files.Count;
             disk.TotalFolders = 0;
@@ -870,7 +907,10 @@ public class DiskScannerService
             {
                 try
                 {
-                    await _db.DeleteDiskAsync(_currentScanDiskId.Value);
+                    if (isNewDisk)
+                        await _db.DeleteDiskAsync(_currentScanDiskId.Value);
+                    else
+                        await RestorePreviousScanAsync(existingDisk!, previousMaxFileId);
                 }
                 catch { }
             }
@@ -885,6 +925,14 @@ public class DiskScannerService
                 try
                 {
                     await _db.DeleteDiskAsync(_currentScanDiskId.Value);
+                }
+                catch { }
+            }
+            else if (_currentScanDiskId.HasValue)
+            {
+                try
+                {
+                    await RestorePreviousScanAsync(existingDisk!, previousMaxFileId);
                 }
                 catch { }
             }
