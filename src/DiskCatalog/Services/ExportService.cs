@@ -221,6 +221,8 @@ public class ExportService
             document.querySelectorAll('.tree li').forEach(li => {
                 const text = li.textContent.toLowerCase();
                 li.style.display = query === '' || text.includes(query) ? '' : 'none';
+                const ul = li.querySelector(':scope > ul');
+                if (ul && query !== '' && text.includes(query)) { ul.classList.remove('hidden'); li.firstElementChild.classList.add('open'); }
             });
         }
     </script>");
