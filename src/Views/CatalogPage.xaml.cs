@@ -127,7 +127,7 @@ public sealed partial class MainWindow
 
     private async void OnScanHistoryClick(object sender, RoutedEventArgs e)
     {
-        if (DiskListView.SelectedItem is not Disk disk) return;
+        if (((sender as FrameworkElement)?.Tag ?? DiskListView.SelectedItem) is not Disk disk) return;
 
         var dialog = new ScanHistoryDialog(_db, disk.Id, disk.Name) { XamlRoot = Content.XamlRoot };
         await dialog.ShowAsync();
@@ -135,7 +135,7 @@ public sealed partial class MainWindow
 
     private async void OnExportCatalogClick(object sender, RoutedEventArgs e)
     {
-        if (DiskListView.SelectedItem is not Disk disk) return;
+        if (((sender as FrameworkElement)?.Tag ?? DiskListView.SelectedItem) is not Disk disk) return;
 
         var msg = new ExportDialog(_loc);
         msg.XamlRoot = Content.XamlRoot;
@@ -160,12 +160,19 @@ public sealed partial class MainWindow
             var file = await picker.PickSaveFileAsync();
             if (file != null)
             {
-                var s = App.GetService<ExportService>();
-                switch (msg.SelectedFormat)
+                try
                 {
-                    case "csv": await s.ExportToCsvAsync(disk.Id, file.Path); break;
-                    case "json": await s.ExportToJsonAsync(disk.Id, file.Path); break;
-                    case "html": await s.ExportToHtmlAsync(disk.Id, file.Path); break;
+                    var s = App.GetService<ExportService>();
+                    switch (msg.SelectedFormat)
+                    {
+                        case "csv": await s.ExportToCsvAsync(disk.Id, file.Path); break;
+                        case "json": await s.ExportToJsonAsync(disk.Id, file.Path); break;
+                        case "html": await s.ExportToHtmlAsync(disk.Id, file.Path); break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    await ShowMessageAsync(_loc["Error"], ex.Message);
                 }
             }
         }

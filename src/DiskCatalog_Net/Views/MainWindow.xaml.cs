@@ -634,6 +634,7 @@ public sealed partial class MainWindow : Window
             items[2].Text = _loc["Menu_Delete"];
             export.Text = _loc["Menu_ExportCatalog"];
             history.Text = _loc["Menu_ScanHistory"];
+            export.Tag = history.Tag = items[0].Tag; // the right-clicked disk, not the selected one
         };
         return row;
     }
