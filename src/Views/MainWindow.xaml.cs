@@ -32,6 +32,7 @@ public sealed partial class MainWindow : Window
     private AppWindow? _appWindow;
     private Button? _copyPathButton;
     private bool _isClosingConfirmed; // True when user confirmed they want to close
+    private bool _isScanWarningOpen; // True while the scan-in-progress warning is shown
     private string? _scanWarningResult; // Stores scan result warning to show after dialog renders
     private Grid? _selectedRowGrid; // Currently selected row grid
 }

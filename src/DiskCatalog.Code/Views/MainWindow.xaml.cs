@@ -109,6 +109,7 @@ namespace DiskCatalog.Views
             if (_currentScanner != null)
             {
                 args.Cancel = true;
+                if (_isScanWarningOpen) return; // the warning is already shown
                 
                 var content = new StackPanel { Spacing = 20, MaxWidth = 400 };
                 
@@ -235,7 +236,9 @@ namespace DiskCatalog.Views
                 cancelButton.Click += (s, e) => dialog.Hide();
                 closeButton.Click += (s, e) => dialog.Hide();
                 
+                _isScanWarningOpen = true;
                 await dialog.ShowAsync();
+                _isScanWarningOpen = false;
 
                 if (_scanWarningResult == "close")
                 {

@@ -999,6 +999,7 @@ public sealed partial class MainWindow : Window
         var dialog = new ContentDialog
         {
             Content = tabs,
+            CloseButtonText = _loc["Btn_Close"],
             XamlRoot = Content.XamlRoot
         };
 
