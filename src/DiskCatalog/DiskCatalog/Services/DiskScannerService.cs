@@ -290,7 +290,7 @@ public class DiskScannerService
                 progress.IsGeneratingVideoThumbnails = false;
             }
 
-            // Usuń stare dane (dopiero po udanym skanie)
+            // Usuń stare dane
             if (existingDisk != null)
             {
                 await _db.DeleteFilesForDiskAsync(existingDisk.Id, upToFileId: previousMaxFileId);
