@@ -294,7 +294,7 @@ public class DiskScannerService
             if (existingDisk != null)
             {
                 await _db.DeleteFilesForDiskAsync(existingDisk.Id, upToFileId: previousMaxFileId);
-                _currentScanDiskId = null;
+                _currentScanDiskId = null; // stare pliki usunięte: błąd odtąd nie cofa nowego skanu
             }
 
             // Update disk statistics
@@ -875,7 +875,7 @@ public class DiskScannerService
             if (existingDisk != null)
             {
                 await _db.DeleteFilesForDiskAsync(existingDisk.Id, upToFileId: previousMaxFileId);
-                _currentScanDiskId = null;
+                _currentScanDiskId = null; // stare pliki usunięte: błąd odtąd nie cofa nowego skanu
             }
 
             // Update disk statistics
