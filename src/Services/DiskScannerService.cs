@@ -55,7 +55,7 @@ public class DiskScannerService
 
     public event Action<ScanProgress>? ProgressChanged;
 
-    public bool IsFFmpegAvailable => _videoThumbnailService.IsFFmpegAvailable;
+    public bool IsVideoThumbnailAvailable => _videoThumbnailService.IsVideoThumbnailAvailable;
 
     public DiskScannerService(DatabaseService db, AppSettings settings)
     {
@@ -258,7 +258,7 @@ public class DiskScannerService
             }
 
             // Generate video thumbnails
-            if (generateVideoThumbnails && videosToProcess.Count > 0 && _videoThumbnailService.IsFFmpegAvailable)
+            if (generateVideoThumbnails && videosToProcess.Count > 0 && _videoThumbnailService.IsVideoThumbnailAvailable)
             {
                 progress.IsGeneratingVideoThumbnails = true;
                 progress.TotalVideosToProcess = videosToProcess.Count;

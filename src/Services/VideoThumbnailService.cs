@@ -69,7 +69,7 @@ public class VideoThumbnailService
             Directory.CreateDirectory(_thumbnailFolder);
     }
 
-    public bool IsFFmpegAvailable => true; // Using Windows Shell API, always available on Windows
+    public bool IsVideoThumbnailAvailable => true; // Using Windows Shell API, always available on Windows
 
     /// <summary>
     /// Checks if a file extension is a supported video format.
