@@ -431,10 +431,7 @@ namespace DiskCatalog.Services
             SqliteConnection.ClearAllPools();
 
             // Otwórz nowe połączenie do usuwania i VACUUM
-            var dbPath = _dbFile;
-            var vacuumConnectionString = $"Data Source={dbPath}";
-
-            await using (var conn = new SqliteConnection(vacuumConnectionString))
+            await using (var conn = new SqliteConnection(_connectionString))
             {
                 await conn.OpenAsync();
 
@@ -507,8 +504,8 @@ namespace DiskCatalog.Services
             // Usuń pliki WAL i SHM
             try
             {
-                var walPath = dbPath + "-wal";
-                var shmPath = dbPath + "-shm";
+                var walPath = _dbFile + "-wal";
+                var shmPath = _dbFile + "-shm";
                 if (File.Exists(walPath)) File.Delete(walPath);
                 if (File.Exists(shmPath)) File.Delete(shmPath);
             }
@@ -541,11 +538,9 @@ namespace DiskCatalog.Services
             GC.Collect();
             await Task.Delay(200);
 
-            var dbPath = _dbFile;
-
             // Usuń stare pliki WAL i SHM
-            var walPath = dbPath + "-wal";
-            var shmPath = dbPath + "-shm";
+            var walPath = _dbFile + "-wal";
+            var shmPath = _dbFile + "-shm";
 
             try
             {
