@@ -155,8 +155,7 @@ public class VideoThumbnailService
 
             try
             {
-                var bitmap = System.Drawing.Image.FromHbitmap(hBitmap);
-                return bitmap;
+                return System.Drawing.Image.FromHbitmap(hBitmap);
             }
             finally
             {
