@@ -84,7 +84,7 @@ public class DiskScannerService
         ThumbnailQuality thumbnailQuality = ThumbnailQuality.Low,
         CancellationToken cancellationToken = default)
     {
-        // Utwórz połączony token anulowania (użytkownik + metoda anuluj())
+        // Utwórz połączony token anulowania (użytkownik + metoda Cancel())
         _cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
         var result = new ScanResult();
