@@ -304,8 +304,8 @@ namespace DiskCatalog.Views
 
                 if (AudioCdService.IsCdDrive(folder.Path))
                 {
-                    var plexerService = new AudioCdService();
-                    _audioCdInfo = plexerService.GetAudioCdInfo(folder.Path);
+                    var audioCdService = new AudioCdService();
+                    _audioCdInfo = audioCdService.GetAudioCdInfo(folder.Path);
                     if (_audioCdInfo != null && _audioCdInfo.IsAudioCd)
                     {
                         IsAudioCd = true;
