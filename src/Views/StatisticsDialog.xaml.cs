@@ -16,7 +16,7 @@ namespace DiskCatalog.Views
         private readonly DiskStatistics _stats;
 
         // Mapování typů souborů na barvy
-        private static readonly Dictionary<FileType, string> FileTypeColors = new()
+        private static readonly Dictionary<FileType, string> FileTypeChartColors = new()
         {
             { FileType.Image, "#E74C3C" },
             { FileType.Video, "#9B59B6" },
@@ -103,7 +103,7 @@ namespace DiskCatalog.Views
                 .Select(t => new FileTypeDisplayItem
                 {
                     TypeName = GetFileTypeName(t.Type),
-                    Color = new SolidColorBrush(ParseColor(FileTypeColors.GetValueOrDefault(t.Type, "#95A5A6"))),
+                    Color = new SolidColorBrush(ParseColor(FileTypeChartColors.GetValueOrDefault(t.Type, "#95A5A6"))),
                     FileCount = t.FileCount.ToString("N0"),
                     FormattedSize = FormatSize(t.TotalSize),
                     BarWidth = maxSize > 0 ? (t.TotalSize * 150.0 / maxSize) : 0
@@ -152,7 +152,7 @@ namespace DiskCatalog.Views
                 double ratio = (double)stat.TotalSize / totalSize;
                 if (ratio < 0.005) continue;
 
-                string color = FileTypeColors.GetValueOrDefault(stat.Type, "#95A5A6");
+                string color = FileTypeChartColors.GetValueOrDefault(stat.Type, "#95A5A6");
                 
                 // Rozhodnutí o zaoblení rohů
                 var cornerRadius = new Microsoft.UI.Xaml.CornerRadius(0);
