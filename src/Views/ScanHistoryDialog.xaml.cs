@@ -40,9 +40,9 @@ public sealed partial class ScanHistoryDialog : ContentDialog
 
             var changes = await _db.GetScanChangesAsync(entry.Id);
             
-            var addedCount = changes.Count(c => c.ChangeType == "added");
-            var removedCount = changes.Count(c => c.ChangeType == "removed");
-            var modifiedCount = changes.Count(c => c.ChangeType == "modified");
+            var addedCount = changes.Count(c => c.ChangeType == ScanChange.Added);
+            var removedCount = changes.Count(c => c.ChangeType == ScanChange.Removed);
+            var modifiedCount = changes.Count(c => c.ChangeType == ScanChange.Modified);
 
             AddedCount.Text = $"{addedCount} dodanych";
             RemovedCount.Text = $"{removedCount} usuniętych";
