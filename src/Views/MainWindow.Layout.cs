@@ -603,7 +603,7 @@ public sealed partial class MainWindow : Window
             button.Tag = args.NewValue is SearchResult result ? result.File : args.NewValue;
     }
 
-    // Puts the element of an item factory (MainWindow.3) into the template's ContentPresenter,
+    // Puts the element of an item factory (MainWindow.ItemFactories) into the template's ContentPresenter,
     // once per realized (and later recycled) item root; the element fills itself from its DataContext.
     private static T PresentIn<T>(ContentPresenter presenter, Func<T> create) where T : FrameworkElement
     {
