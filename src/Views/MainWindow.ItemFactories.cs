@@ -145,13 +145,13 @@ namespace DiskCatalog.Views
         /// </summary>
         private static Border CreateDiskItem()
         {
-            var menuItem1 = new MenuFlyoutItem();
-            var menuItem2 = new MenuFlyoutItem();
-            var menuItem3 = new MenuFlyoutItem();
+            var renameItem = new MenuFlyoutItem();
+            var editItem = new MenuFlyoutItem();
+            var deleteItem = new MenuFlyoutItem();
             var flyout = new MenuFlyout();
-            flyout.Items.Add(menuItem1);
-            flyout.Items.Add(menuItem2);
-            flyout.Items.Add(menuItem3);
+            flyout.Items.Add(renameItem);
+            flyout.Items.Add(editItem);
+            flyout.Items.Add(deleteItem);
 
             var mediaIcon = new Image();
             var name = new TextBlock();
@@ -184,9 +184,9 @@ namespace DiskCatalog.Views
                     size.Text = disk.FormattedSize;
                 }
 
-                menuItem1.Tag = disk;
-                menuItem2.Tag = disk;
-                menuItem3.Tag = disk;
+                renameItem.Tag = disk;
+                editItem.Tag = disk;
+                deleteItem.Tag = disk;
             };
             return root;
         }
