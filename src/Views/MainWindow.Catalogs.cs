@@ -137,9 +137,9 @@ public sealed partial class MainWindow
     {
         if (((sender as FrameworkElement)?.Tag ?? DiskListView.SelectedItem) is not Disk disk) return;
 
-        var msg = new ExportDialog(_loc);
-        msg.XamlRoot = Content.XamlRoot;
-        if (await msg.ShowAsync() == ContentDialogResult.Primary)
+        var exportDialog = new ExportDialog(_loc);
+        exportDialog.XamlRoot = Content.XamlRoot;
+        if (await exportDialog.ShowAsync() == ContentDialogResult.Primary)
         {
             var picker = new FileSavePicker
             {
@@ -147,7 +147,7 @@ public sealed partial class MainWindow
                 SuggestedFileName = disk.Name + "_export"
             };
 
-            switch (msg.SelectedFormat)
+            switch (exportDialog.SelectedFormat)
             {
                 case "csv": picker.FileTypeChoices.Add("CSV", new List<string> { ".csv" }); break;
                 case "json": picker.FileTypeChoices.Add("JSON", new List<string> { ".json" }); break;
@@ -162,12 +162,12 @@ public sealed partial class MainWindow
             {
                 try
                 {
-                    var s = App.GetService<ExportService>();
-                    switch (msg.SelectedFormat)
+                    var exportService = App.GetService<ExportService>();
+                    switch (exportDialog.SelectedFormat)
                     {
-                        case "csv": await s.ExportToCsvAsync(disk.Id, file.Path); break;
-                        case "json": await s.ExportToJsonAsync(disk.Id, file.Path); break;
-                        case "html": await s.ExportToHtmlAsync(disk.Id, file.Path); break;
+                        case "csv": await exportService.ExportToCsvAsync(disk.Id, file.Path); break;
+                        case "json": await exportService.ExportToJsonAsync(disk.Id, file.Path); break;
+                        case "html": await exportService.ExportToHtmlAsync(disk.Id, file.Path); break;
                     }
                 }
                 catch (Exception ex)
