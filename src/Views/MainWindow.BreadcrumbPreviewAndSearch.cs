@@ -569,13 +569,13 @@ public sealed partial class MainWindow
         _currentViewMode = mode;
 
         // Aktualizacja przycisków
-        var unselectedFg = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 145, 145, 145));
-        var unselectedBg = new SolidColorBrush(Colors.Transparent);
+        var activeBorderBrush = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 145, 145, 145));
+        var inactiveBorderBrush = new SolidColorBrush(Colors.Transparent);
 
-        UpdateViewModeButtonStyle(ViewModeList, mode == "List", unselectedFg, unselectedBg);
-        UpdateViewModeButtonStyle(ViewModeThumbnails, mode == "Thumbnails", unselectedFg, unselectedBg);
-        UpdateViewModeButtonStyle(ViewModeAudio, mode == "Audio", unselectedFg, unselectedBg);
-        UpdateViewModeButtonStyle(ViewModeVideo, mode == "Video", unselectedFg, unselectedBg);
+        UpdateViewModeButtonStyle(ViewModeList, mode == "List", activeBorderBrush, inactiveBorderBrush);
+        UpdateViewModeButtonStyle(ViewModeThumbnails, mode == "Thumbnails", activeBorderBrush, inactiveBorderBrush);
+        UpdateViewModeButtonStyle(ViewModeAudio, mode == "Audio", activeBorderBrush, inactiveBorderBrush);
+        UpdateViewModeButtonStyle(ViewModeVideo, mode == "Video", activeBorderBrush, inactiveBorderBrush);
 
         UpdateViewModeVisibility();
         if (SearchResultsPanel.Visibility == Visibility.Visible && _searchResults.Count > 0)
