@@ -239,9 +239,9 @@ public sealed partial class MainWindow : Window
     private FrameworkElement CreateToolbar()
     {
         BtnAdd.Click += AddDisk_Click;
-        BtnUpdate.Click += RescanMenu_Click;
+        BtnUpdate.Click += OnRescanDiskClick;
         BtnExport.Click += OnExportClick;
-        BtnStatistics.Click += DiskListView_DoubleTapped;
+        BtnStatistics.Click += OnShowStatistics;
         BtnDelete.Click += DeleteDisk_Click;
 
         BtnAdvancedSearch.Click += OnAdvancedSearchClick;
@@ -259,7 +259,7 @@ public sealed partial class MainWindow : Window
         SearchBox.TextChanged += OnSearchTextChanged;
 
         BtnSettings.Click += Settings_Click;
-        BtnHelp.Click += HelpNavLink_Click;
+        BtnHelp.Click += OnHelpButtonClick;
         BtnLanguage.Flyout = LanguageFlyout;
         BtnMore.Flyout = Menu(MenuScanHistory, MenuColorSettings, MenuAbout, MenuExit);
         MenuScanHistory.Click += OnScanHistoryClick;
@@ -296,7 +296,7 @@ public sealed partial class MainWindow : Window
         DiskListView.ItemTemplate = CreateItemTemplate(
             "<Border Padding=\"8,4\"><ContentPresenter Content=\"{Binding}\"/></Border>");
         DiskListView.SelectionChanged += OnDiskSelectionChanged;
-        DiskListView.DoubleTapped += DiskListView_DoubleTapped;
+        DiskListView.DoubleTapped += OnShowStatistics;
         DiskListView.ContainerContentChanging += OnDiskListContainerContentChanging;
         AttachToItemRoots<Border>(DiskListView, border =>
         {

@@ -30,7 +30,7 @@ namespace DiskCatalog.Views
 {
     public sealed partial class MainWindow : Window
     {
-        private async void DiskListView_DoubleTapped(object sender, RoutedEventArgs e)
+        private async void OnShowStatistics(object sender, RoutedEventArgs e)
         {
             if (DiskListView.SelectedItem is Disk disk)
             {
@@ -58,7 +58,7 @@ namespace DiskCatalog.Views
             }
         }
 
-        private async void RescanMenu_Click(object sender, RoutedEventArgs e)
+        private async void OnRescanDiskClick(object sender, RoutedEventArgs e)
         {
             if (DiskListView.SelectedItem is not Disk disk) return;
 

@@ -152,7 +152,7 @@ public sealed partial class MainWindow : Window
         await dialog.ShowAsync();
     }
 
-    private async void HelpNavLink_Click(object sender, RoutedEventArgs e)
+    private async void OnHelpButtonClick(object sender, RoutedEventArgs e)
     {
         var dlg = new HelpDialog(_loc) { XamlRoot = this.Content.XamlRoot };
         await dlg.ShowAsync();
