@@ -62,7 +62,7 @@ namespace DiskCatalog.Views
                 diskNode.IsExpanded = true;
 
                 // Lazy load disk node children if needed
-                if (_treeNodeData.TryGetValue(diskNode, out var diskData) &&
+                if (_treeNodeEntries.TryGetValue(diskNode, out var diskData) &&
                     diskNode.Children.Count == 0 && diskData.FileCount > 0)
                 {
                     var rootFolders = await _db.GetFoldersAsync(_currentDisk.Id, null);
@@ -81,7 +81,7 @@ namespace DiskCatalog.Views
                     TreeViewNode? matchingChild = null;
                     foreach (var child in currentNode.Children)
                     {
-                        if (_treeNodeData.TryGetValue(child, out var childData) && childData.Id == targetFolderId)
+                        if (_treeNodeEntries.TryGetValue(child, out var childData) && childData.Id == targetFolderId)
                         {
                             matchingChild = child;
                             break;
@@ -94,7 +94,7 @@ namespace DiskCatalog.Views
                     matchingChild.IsExpanded = true;
 
                     // Lazy load children if needed
-                    if (matchingChild.HasUnrealizedChildren && _treeNodeData.TryGetValue(matchingChild, out var nodeData))
+                    if (matchingChild.HasUnrealizedChildren && _treeNodeEntries.TryGetValue(matchingChild, out var nodeData))
                     {
                         matchingChild.HasUnrealizedChildren = false;
                         var childFolders = await _db.GetFoldersAsync(nodeData.DiskId, nodeData.Id);

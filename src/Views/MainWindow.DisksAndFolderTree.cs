@@ -28,7 +28,7 @@ public sealed partial class MainWindow : Window
     private bool _searchSortAscending = true;
     private int _searchCurrentPage = 1;
     private int _searchTotalPages = 1;
-    private readonly Dictionary<TreeViewNode, FileEntry> _treeNodeData = new Dictionary<TreeViewNode, FileEntry>();
+    private readonly Dictionary<TreeViewNode, FileEntry> _treeNodeEntries = new Dictionary<TreeViewNode, FileEntry>();
     private string _currentViewMode = "List";
 
     // ====================================================================
@@ -303,7 +303,7 @@ public sealed partial class MainWindow : Window
     {
         try
         {
-            _treeNodeData.Clear();
+            _treeNodeEntries.Clear();
             
             if (FolderTreeView != null)
                 FolderTreeView.RootNodes.Clear();
@@ -351,7 +351,7 @@ public sealed partial class MainWindow : Window
                 IsExpanded = true
             };
 
-            _treeNodeData[diskNode] = diskEntry;
+            _treeNodeEntries[diskNode] = diskEntry;
             FolderTreeView?.RootNodes.Add(diskNode);
 
             if (subfolderCount > 0)
@@ -393,7 +393,7 @@ public sealed partial class MainWindow : Window
             HasUnrealizedChildren = subfolderCount > 0
         };
 
-        _treeNodeData[node] = folder;
+        _treeNodeEntries[node] = folder;
         return node;
     }
 
@@ -405,7 +405,7 @@ public sealed partial class MainWindow : Window
             {
                 args.Node.HasUnrealizedChildren = false;
                 
-                if (_treeNodeData.TryGetValue(args.Node, out var folder))
+                if (_treeNodeEntries.TryGetValue(args.Node, out var folder))
                 {
                     var parentId = folder.Id == 0 ? (long?)null : folder.Id;
                     var subfolders = await _db.GetFoldersAsync(folder.DiskId, parentId);
@@ -430,7 +430,7 @@ public sealed partial class MainWindow : Window
             var selectedNode = FolderTreeView.SelectedNode;
             if (selectedNode == null) return;
 
-            if (!_treeNodeData.TryGetValue(selectedNode, out var entry)) return;
+            if (!_treeNodeEntries.TryGetValue(selectedNode, out var entry)) return;
 
             var disk = _allDisks.FirstOrDefault(d => d.Id == entry.DiskId);
             if (disk == null) return;
