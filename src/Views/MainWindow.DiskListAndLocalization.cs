@@ -6,7 +6,6 @@ using DiskCatalog.Services;
 using DiskCatalog.ViewModels;
 using DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue;
 using DispatcherQueueHandler = Microsoft.UI.Dispatching.DispatcherQueueHandler;
-using DispatcherTimer = Microsoft.UI.Dispatching.DispatcherQueueTimer;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
@@ -133,7 +132,6 @@ namespace DiskCatalog.Views
 
             // Parse path parts - for now just show disk name
             // Full path resolution requires additional DB queries
-            var parts = path.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
             if (!string.IsNullOrEmpty(path))
             {
                 var folderName = Path.GetFileName(path);
@@ -376,7 +374,7 @@ namespace DiskCatalog.Views
         {
             if (_currentScanner != null)
             {
-                ((Control)BtnCancelScan).IsEnabled = false;
+                BtnCancelScan.IsEnabled = false;
                 ScanProgressText.Text = _loc["Msg_Cancelling"];
                 _currentScanner.Cancel();
             }
@@ -413,7 +411,7 @@ namespace DiskCatalog.Views
             UpdateDiskItemBackgrounds();
             ShowMediaTypeFilterPanel();
             // Hide search results when a different disk is selected
-            ((UIElement)SearchResultsPanel).Visibility = Visibility.Collapsed;
+            SearchResultsPanel.Visibility = Visibility.Collapsed;
             _searchResults.Clear();
 
             if (DiskListView.SelectedItem is Disk disk)
@@ -422,14 +420,14 @@ namespace DiskCatalog.Views
                 // Set breadcrumb to disk level (show root content, not first subfolder)
                 _currentParentId = null;
                 _breadcrumbPath.Clear();
-                ((UIElement)EmptyFileState).Visibility = Visibility.Collapsed;
+                EmptyFileState.Visibility = Visibility.Collapsed;
                 UpdateFileListHeaders();
                 await LoadFilesAsync(disk.Id, null);
             }
             else
             {
-                ((UIElement)EmptyFileState).Visibility = Visibility.Visible;
-                ((ItemsControl)FileListView).ItemsSource = null;
+                EmptyFileState.Visibility = Visibility.Visible;
+                FileListView.ItemsSource = null;
                 _currentDisk = null;
                 UpdateBreadcrumb();
                 UpdateFileListHeaders();
@@ -526,7 +524,7 @@ namespace DiskCatalog.Views
             // from the previous virtualized container causing blank context menus)
             _selectedRowGrid = null;
             _selectedFile = null;
-            ((ItemsControl)FileListView).ItemsSource = sortedFiles;
+            FileListView.ItemsSource = sortedFiles;
             UpdateBreadcrumb();
             UpdateViewModeVisibility();
         }
