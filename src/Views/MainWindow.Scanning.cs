@@ -10,8 +10,6 @@ namespace DiskCatalog.Views {
     {
         private async global::System.Threading.Tasks.Task RunAudioCdScanAsync(string path, string name, string category, string notes, string color, bool generateAudioPreviews)
         {
-            global::DiskCatalog.Services.DiskScannerService scanner = default;
-
             // Show progress panel
             ScanProgressPanel.Visibility = Visibility.Visible;
             ScanProgressText.Text = _loc["AudioCD_ScanningTracks"];
@@ -19,7 +17,7 @@ namespace DiskCatalog.Views {
 
             // Create scanner
             _currentScanner = App.GetService<DiskScannerService>();
-            scanner = _currentScanner;
+            var scanner = _currentScanner;
 
             // Subscribe to progress
             scanner.ProgressChanged += (progress) =>
@@ -113,8 +111,6 @@ namespace DiskCatalog.Views {
         
         private async global::System.Threading.Tasks.Task RunDiskScanAsync(string path, string name, string category, string notes, string color, bool generateThumbnails, bool generateAudioPreviews, bool generateVideoThumbnails, global::DiskCatalog.Models.MediaType mediaType, global::DiskCatalog.Models.ThumbnailQuality thumbnailQuality)
         {
-            global::DiskCatalog.Services.DiskScannerService scanner = default;
-
             // Show progress panel
             ScanProgressPanel.Visibility = Visibility.Visible;
             ScanProgressText.Text = _loc["Dialog_AddDisk_Scanning"];
@@ -122,7 +118,7 @@ namespace DiskCatalog.Views {
 
             // Create scanner
             _currentScanner = App.GetService<DiskScannerService>();
-            scanner = _currentScanner;
+            var scanner = _currentScanner;
 
             // Subscribe to progress
             scanner.ProgressChanged += (progress) =>
