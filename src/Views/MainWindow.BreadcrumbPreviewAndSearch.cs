@@ -288,7 +288,7 @@ public sealed partial class MainWindow
         if (file.IsFolder)
         {
             long? targetFolderId;
-            if (file.Id == -1) // "Przejdź o poziom wyżej"
+            if (file.IsParentNavigation) // "Przejdź o poziom wyżej"
             {
                 if (_breadcrumbPath.Count > 0)
                     _breadcrumbPath.RemoveAt(_breadcrumbPath.Count - 1);
@@ -326,7 +326,7 @@ public sealed partial class MainWindow
             _selectedFile = file;
 
             // Pokaż panel podglądu dla wszystkich typów plików
-            if (file.Id == -1)
+            if (file.IsParentNavigation)
             {
                 // Specjalny wiersz "Przejdź o poziom wyżej"
                 ShowFilePreviewPanel();
