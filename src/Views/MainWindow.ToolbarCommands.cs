@@ -12,8 +12,7 @@ public sealed partial class MainWindow : Window
 {
     private async void DeleteDisk_Click(object sender, RoutedEventArgs e)
     {
-        var selected = DiskListView.SelectedItem;
-        if (selected is not Disk disk) return;
+        if (DiskListView.SelectedItem is not Disk disk) return;
 
         var confirm = new ContentDialog
         {
