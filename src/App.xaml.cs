@@ -17,7 +17,7 @@ public partial class App : Application
 {
     private MainWindow? _window;
 
-    // Privatna statična poljana polja za čuvanje globalne instance kontejnera zavisnosti.
+    // Privatno statičko polje sa globalnom instancom kontejnera zavisnosti.
     private static IServiceProvider? _serviceProvider;
 
     // Konfiguriše engine dependency injection-a i mapira sve singleton servise aplikacije prilikom inicijalizacije.

@@ -310,7 +310,7 @@ public sealed partial class MainWindow
         // Zatrzymaj odtwarzanie audio gdy zaznaczenie się zmienia
         StopAudio();
 
-        // Aktualizacja koloru tła zaznaczonego wiersza DataGrid
+        // Aktualizacja koloru tła zaznaczonego wiersza listy plików
         UpdateSelectedRowBackground();
 
         // Ukrycie wszystkich paneli podglądu

@@ -141,7 +141,7 @@ public sealed partial class MainWindow : Window
         FilePreviewPanel.Visibility = Visibility.Visible;
     }
 
-    // Prebrodnjava na panel sa spiskom diskova putem kliktanja na naslov liste u levom ribbon-u.
+    // Klik na naslov liste diskova prikazuje panel filtera po tipu medija.
     private void OnDiskHeaderClick(object sender, RoutedEventArgs e)
     {
         ShowMediaTypeFilterPanel();
@@ -173,7 +173,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    // Ažurira vizualne stilove lule na raspolaganju ribbon-a zajedno sa izjedinačavanjem inline TextBlock foreground boja očekivanih prvom modu.
+    // Ažurira izgled dugmadi levog panela (diskovi / stablo) i boju naslova liste prema aktivnom režimu.
     private void UpdateLeftPanelViewMode()
     {
         try
@@ -298,7 +298,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    // Asinhrono puni `FolderTreeView` glavnim stablom (root disk) i reklasifikuje TreeEmptyState fallback panel prazniji slučaj disk imena listinga.
+    // Asinhrono puni `FolderTreeView` korenskim čvorom izabranog diska; bez izabranog diska prikazuje TreeEmptyState.
     private async Task LoadFolderTreeAsync()
     {
         try
@@ -374,7 +374,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    // Rekurzivno asncihrona kreacija pojedinačnog TreeViewNode-a za dati folder uključujući formatiranje texta ispisa i refresh brojačke logike podfoldera redom iznad ispisa.
+    // Asinhrono kreira TreeViewNode za dati folder: tekst sa brojem podfoldera i oznaku da ih ima za učitavanje.
     private async Task<TreeViewNode> CreateTreeNodeAsync(FileEntry folder)
     {
         var subfolderCount = await _db.GetSubfolderCountAsync(folder.DiskId, folder.Id);
@@ -422,7 +422,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    // Okida automatskog punjenja desnog panela otvorenih fajlova foldera (`LoadFilesAsync`) rednim odabirom mapiranja asocirane TreeViewNode inte.
+    // Dvostruki klik na čvor učitava fajlove njegovog foldera u desni panel (`LoadFilesAsync`).
     private async void OnFolderTreeDoubleTapped(object sender, Microsoft.UI.Xaml.Input.DoubleTappedRoutedEventArgs e)
     {
         try

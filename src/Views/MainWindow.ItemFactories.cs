@@ -22,7 +22,7 @@ namespace DiskCatalog.Views
     /// </summary>
     public sealed partial class MainWindow : Window
     {
-        #region Data Templates (Veri Şablonları)
+        #region Item Factories (Öğe Fabrikaları)
 
         /// <summary>
         /// Küçük resim görünümünde bir dosya öğesi oluşturur.

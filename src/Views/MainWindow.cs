@@ -28,7 +28,7 @@ public sealed partial class MainWindow : Window
     private bool _splashShown;
     private FileEntry? _selectedFile;
     private SearchResult? _selectedSearchResult;
-    private bool _isTreeViewMode; // true = TreeView, false = DataGrid
+    private bool _isTreeViewMode; // true = folder tree, false = disk list
     private AppWindow? _appWindow;
     private Button? _copyPathButton;
     private bool _isClosingConfirmed; // True when user confirmed they want to close
