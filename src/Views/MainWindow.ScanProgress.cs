@@ -1,12 +1,7 @@
-#pragma warning disable 1591
-
 using WinRT;
 
 namespace DiskCatalog.Views
 {
-    /// <summary>
-    /// MainWindow.
-    /// </summary>
     public sealed partial class MainWindow : global::Microsoft.UI.Xaml.Window
     {
         private static readonly global::Microsoft.UI.Xaml.Media.SolidColorBrush _hoverBrush = new global::Microsoft.UI.Xaml.Media.SolidColorBrush(global::Windows.UI.Color.FromArgb(255, 208, 224, 240));
@@ -68,8 +63,6 @@ namespace DiskCatalog.Views
             ThumbnailProgressText.Visibility = global::Microsoft.UI.Xaml.Visibility.Collapsed;
         }
 
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2501")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private static class XamlBindingSetters
         {
             public static void Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(global::Microsoft.UI.Xaml.Controls.TextBlock obj, string value, string targetNullValue)
@@ -124,5 +117,3 @@ namespace DiskCatalog.Views
         };
     }
 }
-
-#pragma warning restore 1591

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-#pragma warning disable CS0108
-#nullable disable
 namespace DiskCatalog.Views
 {
     public partial class MainWindow : global::Microsoft.UI.Xaml.Window
@@ -314,6 +312,3 @@ namespace DiskCatalog.Views
 
         }
 }
-
-#pragma warning restore CS0108
-#nullable restore
