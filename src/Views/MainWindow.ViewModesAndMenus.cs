@@ -1024,12 +1024,4 @@ public sealed partial class MainWindow : Window
     }
 
     #endregion
-
-    #region Window Events
-
-    #endregion
-
-    #region Advanced Search
-
-    #endregion
 }
