@@ -129,8 +129,7 @@ public sealed partial class MainWindow : Window
             {
                 if (current is FrameworkElement fe)
                 {
-                    var dataContext = fe.DataContext;
-                    if (dataContext is FileEntry file)
+                    if (fe.DataContext is FileEntry file)
                     {
                         FileListView.SelectedItem = file;
                         return;
@@ -277,8 +276,7 @@ public sealed partial class MainWindow : Window
     {
         if (sender is Grid grid)
         {
-            var tag = grid.Tag;
-            if (tag is int rowIndex && grid != _selectedRowGrid)
+            if (grid.Tag is int rowIndex && grid != _selectedRowGrid)
             {
                 grid.Background = GetAlternatingBrush(rowIndex);
             }
@@ -289,8 +287,7 @@ public sealed partial class MainWindow : Window
     {
         if (_selectedRowGrid != null)
         {
-            var tag = _selectedRowGrid.Tag;
-            if (tag is int rowIdx)
+            if (_selectedRowGrid.Tag is int rowIdx)
             {
                 _selectedRowGrid.Background = GetAlternatingBrush(rowIdx);
                 _selectedRowGrid = null;
@@ -363,8 +360,7 @@ public sealed partial class MainWindow : Window
     {
         if (e.OriginalSource is FrameworkElement fe)
         {
-            var dataItem = fe.DataContext;
-            if (dataItem is SearchResult result)
+            if (fe.DataContext is SearchResult result)
             {
                 SearchResultsListView.SelectedItem = result;
                 _selectedSearchResult = result;
