@@ -1174,11 +1174,17 @@ namespace DiskCatalog.Services
                 JOIN disks d ON f.disk_id = d.id
                 WHERE f.filename = @filename AND f.size = @size AND f.is_folder = 0
                 {(filters.DiskIds != null && filters.DiskIds.Count > 0 ? $"AND f.disk_id IN ({string.Join(",", filters.DiskIds)})" : "")}
+                {(filters.DateFrom.HasValue ? "AND f.modified_date >= @dateFrom" : "")}
+                {(filters.DateTo.HasValue ? "AND f.modified_date < @dateTo" : "")}
             ";
 
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@filename", fileName);
                 cmd.Parameters.AddWithValue("@size", size);
+                if (filters.DateFrom.HasValue)
+                    cmd.Parameters.AddWithValue("@dateFrom", filters.DateFrom.Value.Date.ToString("O"));
+                if (filters.DateTo.HasValue)
+                    cmd.Parameters.AddWithValue("@dateTo", filters.DateTo.Value.Date.AddDays(1).ToString("O"));
 
                 var files = new List<DuplicateFile>();
                 await using (var reader = await cmd.ExecuteReaderAsync())

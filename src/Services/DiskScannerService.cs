@@ -830,6 +830,8 @@ public class DiskScannerService
                 ProgressChanged?.Invoke(progress);
             }
 
+            _cts.Token.ThrowIfCancellationRequested();
+
             // Save files
             if (files.Count > 0)
             {
