@@ -374,6 +374,7 @@ namespace DiskCatalog.Views
 
         private void OnNextClick(object sender, RoutedEventArgs e)
         {
+            ErrorInfoBar.Title = string.Empty; // błędy poniżej nie mają tytułu (np. po informacji o Audio CD)
             switch (_currentStep)
             {
                 case 1:

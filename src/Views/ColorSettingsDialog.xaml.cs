@@ -148,7 +148,7 @@ public sealed partial class ColorSettingsDialog : ContentDialog
             return;
 
         var hex = textBox.Text;
-        if (hex.Length == 7 && hex.StartsWith("#"))
+        if (hex.Length == 7 && hex.StartsWith("#") && ParseColorBrush(hex) != null)
         {
             _colorValues[tag] = hex;
             UpdatePreview(tag, hex);

@@ -119,10 +119,11 @@ namespace DiskCatalog.Views
                 LoadingPanel.Visibility = Visibility.Collapsed;
                 ResultsGrid.Visibility = Visibility.Visible;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 LoadingPanel.Visibility = Visibility.Collapsed;
                 InstructionsPanel.Visibility = Visibility.Visible;
+                SelectHint.Text = $"{_loc["Error"]}: {ex.Message}";
             }
         }
 

@@ -166,10 +166,11 @@ namespace DiskCatalog.Views
                     ResultsScrollViewer.Visibility = Visibility.Visible;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 LoadingPanel.Visibility = Visibility.Collapsed;
                 InstructionsPanel.Visibility = Visibility.Visible;
+                InstructionHint.Text = $"{_loc["Error"]}: {ex.Message}";
             }
         }
 
@@ -252,7 +253,7 @@ namespace DiskCatalog.Views
 
             // Use the disk's original path if available
             var disk = _disks.FirstOrDefault(d => d.Id == _selectedDuplicateFile.DiskId);
-            var baseDir = disk?.OriginalPath ?? disk?.Name ?? "";
+            var baseDir = (string.IsNullOrEmpty(disk?.OriginalPath) ? disk?.Name : disk.OriginalPath) ?? "";
             var fullPath = System.IO.Path.Combine(baseDir, _selectedDuplicateFile.Path);
             
             var package = new Windows.ApplicationModel.DataTransfer.DataPackage();

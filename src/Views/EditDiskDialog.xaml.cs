@@ -84,7 +84,7 @@ public sealed partial class EditDiskDialog : ContentDialog
         NotesTextBox.Text = _disk.Notes ?? "";
 
         // Informacyjne
-        InfoPath.Text = _disk.OriginalPath ?? "-";
+        InfoPath.Text = string.IsNullOrEmpty(_disk.OriginalPath) ? "-" : _disk.OriginalPath;
         InfoSize.Text = _disk.FormattedSize;
         InfoFiles.Text = _disk.TotalFiles.ToString("N0");
         InfoFolders.Text = _disk.TotalFolders.ToString("N0");

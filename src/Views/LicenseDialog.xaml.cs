@@ -198,8 +198,9 @@ public sealed partial class LicenseDialog : ContentDialog
             if (LicenseKeyInput.Text != formatted)
             {
                 var cursorPos = LicenseKeyInput.SelectionStart;
+                var keyCharsBeforeCursor = LicenseKeyInput.Text.Substring(0, cursorPos).Replace("-", "").Length;
                 LicenseKeyInput.Text = formatted;
-                LicenseKeyInput.SelectionStart = Math.Min(cursorPos + 1, formatted.Length);
+                LicenseKeyInput.SelectionStart = Math.Min(keyCharsBeforeCursor + Math.Max(keyCharsBeforeCursor - 1, 0) / 4, formatted.Length);
             }
         }
         
@@ -259,7 +260,8 @@ public sealed partial class LicenseDialog : ContentDialog
         
         try
         {
-            await Windows.System.Launcher.LaunchUriAsync(new Uri(purchaseUrl));
+            if (!await Windows.System.Launcher.LaunchUriAsync(new Uri(purchaseUrl)))
+                throw new InvalidOperationException(); // przeglądarka się nie otworzyła
         }
         catch
         {

@@ -85,6 +85,7 @@ public sealed partial class TagsDialog : ContentDialog
             FilesHeaderText.Text = _loc["Tags_SelectToSeeFiles"];
             FilesCountText.Text = "";
             EmptyFilesPanel.Visibility = Visibility.Visible;
+            EmptyFilesText.Text = _loc["Tags_SelectFromList"];
         }
     }
 
