@@ -45,7 +45,7 @@ public sealed partial class MainWindow
         }
 
         // Ścieżka dysku (OriginalPath zawiera oryginalną ścieżkę, np. "E:\")
-        string diskPath = _currentDisk.OriginalPath ?? _currentDisk.Name;
+        string diskPath = string.IsNullOrEmpty(_currentDisk.OriginalPath) ? _currentDisk.Name : _currentDisk.OriginalPath;
 
         if (_breadcrumbPath.Count > 0)
         {
@@ -169,7 +169,7 @@ public sealed partial class MainWindow
             return;
 
         // Budowanie pełnej ścieżki
-        string fullPath = _currentDisk.OriginalPath ?? _currentDisk.Name;
+        string fullPath = string.IsNullOrEmpty(_currentDisk.OriginalPath) ? _currentDisk.Name : _currentDisk.OriginalPath;
         foreach (var item in _breadcrumbPath)
         {
             fullPath = Path.Combine(fullPath, item.Name);
@@ -460,13 +460,14 @@ public sealed partial class MainWindow
                     {
                         DispatcherQueue.TryEnqueue(() =>
                         {
+                            s.Source = null; // odtworzony do końca: następne Play zaczyna od początku
                             _isPlaying = false;
                             PlayPauseIcon.Glyph = "\uE768";
                         });
                     };
                 }
 
-                _mediaPlayer.Source = MediaSource.CreateFromUri(new Uri(file.AudioPreviewPath));
+                _mediaPlayer.Source ??= MediaSource.CreateFromUri(new Uri(file.AudioPreviewPath)); // po pauzie wznawia
                 _mediaPlayer.Play();
                 _isPlaying = true;
                 PlayPauseIcon.Glyph = "\uE769"; // Glyph Pause

@@ -419,12 +419,17 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception ex)
         {
+            args.Node.Children.Clear();
+            args.Node.HasUnrealizedChildren = true;
+            await ShowMessageAsync(_loc["Error"], ex.Message);
         }
     }
 
     // Dvostruki klik na čvor učitava fajlove njegovog foldera u desni panel (`LoadFilesAsync`).
     private async void OnFolderTreeDoubleTapped(object sender, Microsoft.UI.Xaml.Input.DoubleTappedRoutedEventArgs e)
     {
+        var previousDisk = _currentDisk;
+        var previousParentId = _currentParentId;
         try
         {
             var selectedNode = FolderTreeView.SelectedNode;
@@ -454,6 +459,9 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception ex)
         {
+            _currentDisk = previousDisk;
+            _currentParentId = previousParentId;
+            await ShowMessageAsync(_loc["Error"], ex.Message);
         }
     }
 

@@ -88,6 +88,7 @@ namespace DiskCatalog.Views
                     root.Background = entry.RowBackground;
                     root.Tag = entry.RowIndex;
                     parentIcon.Visibility = entry.IsParentNavigation ? Visibility.Visible : Visibility.Collapsed;
+                    parentIcon.Glyph = entry.Icon;
                     icon.Source = ToImageSource(entry.IconPath);
                     icon.Visibility = entry.IsNotParentNavigation ? Visibility.Visible : Visibility.Collapsed;
                     fileName.Text = entry.FileName;

@@ -256,6 +256,7 @@ public sealed partial class MainWindow : Window
             {
                 DispatcherQueue.TryEnqueue(() =>
                 {
+                    s.Source = null; // played to the end: the next Play starts from the beginning
                     _isPlaying = false;
                 });
             };
@@ -442,6 +443,7 @@ public sealed partial class MainWindow : Window
         FilePreviewPanel.Visibility = Visibility.Collapsed;
         ExportProgressPanel.Visibility = Visibility.Visible;
         ExportStatusIcon.Glyph = "\uE898"; // Upload icon
+        ExportStatusIcon.ClearValue(IconElement.ForegroundProperty); // a previous export may have left it green or red
         ExportStatusText.Text = $"Przygotowanie eksportu dysku {_currentDisk.Name}...";
         ExportProgressBar.IsIndeterminate = true;
 
