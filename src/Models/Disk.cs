@@ -99,6 +99,11 @@ public class Disk
     public string FolderCountDisplay => $"{TotalFolders:N0}";
 
     /// <summary>
+    /// The scanned root path, or the disk name when no path was stored.
+    /// </summary>
+    public string RootPathOrName => string.IsNullOrEmpty(OriginalPath) ? Name : OriginalPath;
+
+    /// <summary>
     /// Returns the icon path for the media type.
     /// </summary>
     public string MediaTypeIconPath => "ms-appx:///Assets/drivers/" + MediaTypeHelper.GetIconFileName(MediaType);

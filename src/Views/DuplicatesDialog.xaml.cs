@@ -253,7 +253,7 @@ namespace DiskCatalog.Views
 
             // Use the disk's original path if available
             var disk = _disks.FirstOrDefault(d => d.Id == _selectedDuplicateFile.DiskId);
-            var baseDir = (string.IsNullOrEmpty(disk?.OriginalPath) ? disk?.Name : disk.OriginalPath) ?? "";
+            var baseDir = disk?.RootPathOrName ?? "";
             var fullPath = System.IO.Path.Combine(baseDir, _selectedDuplicateFile.Path);
             
             var package = new Windows.ApplicationModel.DataTransfer.DataPackage();

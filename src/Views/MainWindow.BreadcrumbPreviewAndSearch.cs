@@ -45,7 +45,7 @@ public sealed partial class MainWindow
         }
 
         // Ścieżka dysku (OriginalPath zawiera oryginalną ścieżkę, np. "E:\")
-        string diskPath = string.IsNullOrEmpty(_currentDisk.OriginalPath) ? _currentDisk.Name : _currentDisk.OriginalPath;
+        string diskPath = _currentDisk.RootPathOrName;
 
         if (_breadcrumbPath.Count > 0)
         {
@@ -169,7 +169,7 @@ public sealed partial class MainWindow
             return;
 
         // Budowanie pełnej ścieżki
-        string fullPath = string.IsNullOrEmpty(_currentDisk.OriginalPath) ? _currentDisk.Name : _currentDisk.OriginalPath;
+        string fullPath = _currentDisk.RootPathOrName;
         foreach (var item in _breadcrumbPath)
         {
             fullPath = Path.Combine(fullPath, item.Name);

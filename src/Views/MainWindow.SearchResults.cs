@@ -57,7 +57,7 @@ namespace DiskCatalog.Views
             {
                 var disk = _allDisks.FirstOrDefault(d => d.Id == result.File.DiskId);
                 string fullPath = System.IO.Path.Combine(
-                    (string.IsNullOrEmpty(disk?.OriginalPath) ? disk?.Name : disk.OriginalPath) ?? "",
+                    disk?.RootPathOrName ?? "",
                     result.File.Path);
 
                 var clipboardData = new Windows.ApplicationModel.DataTransfer.DataPackage();
